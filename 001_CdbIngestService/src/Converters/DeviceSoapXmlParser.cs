@@ -1,0 +1,40 @@
+using System.Text;
+using WebSensorParserNetStd.Converters;
+
+namespace CdbIngestService.Converters;
+
+public class DeviceSoapXmlParser
+{
+    private static Encoding _encoding;
+
+    static DeviceSoapXmlParser()
+    {
+        // codepage 0 + fallback ISO-8859-1.
+        Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        // Codepage 0 gives the system default ANSI page; a multibyte default is replaced with
+        // ISO-8859-1 (28591) so that every byte maps to one character.
+        _encoding = CodePagesEncodingProvider.Instance.GetEncoding(0);
+        if (!_encoding.IsSingleByte)
+            _encoding = Encoding.GetEncoding(28591);
+    }
+
+    public static (object result, SoapMethodEnum soapMethod) Parse(byte[] payload)
+    {
+        var encoding = _encoding;
+        // Decodes the whole payload with the fixed encoding; any XML encoding declaration is not
+        // consulted.
+        var xml = encoding.GetString(payload);
+
+        return Parse(xml);
+    }
+
+    public static (object result, SoapMethodEnum soapMethod) Parse(string xml)
+    {
+        object parsed;
+        // Initial value passed by ref; the converter may overwrite it with the detected method.
+        var soapMethod = SoapMethodEnum.CheckSnap;
+        parsed = WebSensorXmlConverter.Parse(xml, ref soapMethod);
+
+        return (parsed, soapMethod);
+    }
+}

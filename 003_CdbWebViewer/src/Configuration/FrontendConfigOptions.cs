@@ -1,0 +1,14 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace CdbWebViewer.Configuration;
+
+sealed public class FrontendConfigOptions
+{
+    public const string SectionName = "FrontendConfig";
+
+    /// <summary>
+    /// Required makes an empty or missing value fail options validation.
+    /// </summary>
+    [Required(ErrorMessage = $"{SectionName}:CppServerUrl is required.")]
+    public required string CppServerUrl { get; init; }
+}

@@ -1,0 +1,7 @@
+using Microsoft.Extensions.Options;
+
+namespace CdbWebViewer.Configuration;
+
+sealed internal partial class HttpEndpointOptionsValidator : IValidateOptions<HttpEndpointOptions>
+{
+}

@@ -1,0 +1,7 @@
+namespace Melvitia.Setup.Rebranding
+{
+    /// <summary>
+    /// Names the brands that can be selected.
+    /// </summary>
+    public enum Company { Melvitia, Dalrozo }
+}
