@@ -21,7 +21,7 @@ public sealed class WinRegistryConfigProvider : ConfigurationProvider
     {
         // Uses the 32-bit registry view, so on 64-bit Windows the keys are read from the
         // WOW6432Node branch.
-        using var confReader = new RegistryConfReader(RegistryHive.LocalMachine, RegistryView.Registry32, @"SOFTWARE\PeldaZo\DldbSoapServer");
+        using var confReader = new RegistryConfReader(RegistryHive.LocalMachine, RegistryView.Registry32, @"SOFTWARE\MelvitiaLoggers\DldbSoapServer");
 
         // Keys compare case-insensitively, like configuration keys.
         var map = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);

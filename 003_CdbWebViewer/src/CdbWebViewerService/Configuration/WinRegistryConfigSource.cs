@@ -21,7 +21,7 @@ public sealed class WinRegistryConfigProvider : ConfigurationProvider
         Dictionary<string, string?> sourceData = new(StringComparer.OrdinalIgnoreCase);
 
         using RegistryConfReader reader = new(RegistryHive.LocalMachine, RegistryView.Registry32,
-            @"SOFTWARE\PeldaZo\CdbWebViewerService");
+            @"SOFTWARE\MelvitiaLoggers\CdbWebViewerService");
 
         using RegistryConfReader.SecReader dbSec = reader.OpenSec("DbConnPars");
         sourceData["DatabaseOptions:SqlConnectionString"] =
