@@ -1,0 +1,731 @@
+// Part of the SQL Server STAND-IN (see Program.cs): runs T-SQL statements for one session.
+// Control flow (IF, WHILE, TRY/CATCH, RETURN, THROW, transactions, variables, procedures) is run
+// here; queries and expressions are translated and run by SQLite.
+using System.Globalization;
+using System.Text.Json;
+using Microsoft.Data.Sqlite;
+
+namespace SqlServerStandIn;
+
+/// <summary>Where results go: the TDS session writes them as tokens.</summary>
+public interface IResultSink
+{
+    void ResultSet(List<(string Name, TdsType Type)> columns, List<object[]> rows);
+    void Done(long? count, bool inProc);
+    void Info(string message);
+    void DatabaseChanged(string newDb, string oldDb);
+}
+
+public sealed record ProcArg(string Name, object Value, bool IsOutput, TdsType Type);
+
+public sealed class Engine : IDisposable
+{
+    private sealed class ReturnSignal(object value) : Exception
+    {
+        public object Value { get; } = value;
+    }
+
+    private sealed class Variable
+    {
+        public object Value;
+        public string Type;
+    }
+
+    private readonly Server _server;
+    private readonly Login _login;
+    private readonly IResultSink _sink;
+    private Dictionary<string, Variable> _vars = new(StringComparer.OrdinalIgnoreCase);
+    private SqliteConnection _cn;
+    private bool _noCount;
+    private int _tranCount;
+    private long _rowCount;
+    private TSqlError _caught;
+    private bool _inProc;
+
+    public string Database { get; private set; }
+
+    public Engine(Server server, Login login, string database, IResultSink sink)
+    {
+        _server = server;
+        _login = login;
+        _sink = sink;
+        SwitchDatabase(database);
+    }
+
+    public void Dispose() => _cn?.Dispose();
+
+    /// <summary>RESETCONNECTION: back to the login's database and default options.</summary>
+    public void Reset(string database)
+    {
+        if (_tranCount > 0) Raw("ROLLBACK");
+        _tranCount = 0;
+        _noCount = false;
+        _vars.Clear();
+        if (!database.Equals(Database, StringComparison.OrdinalIgnoreCase)) SwitchDatabase(database);
+    }
+
+    private void SwitchDatabase(string database)
+    {
+        if (!_server.Exists(database))
+            throw new TSqlError(911, $"Database '{database}' does not exist. Make sure that the name is entered correctly.");
+        if (!_server.HasAccess(database, _login))
+            throw new TSqlError(916, $"The server principal \"{_login.Name}\" is not able to access the database \"{database}\" under the current security context.", 14);
+        _cn?.Dispose();
+        _cn = _server.Open(database);
+        Database = Server.SystemDatabases.Contains(database, StringComparer.OrdinalIgnoreCase) ? database.ToLowerInvariant() : database;
+        RegisterFunctions();
+    }
+
+    private void RegisterFunctions()
+    {
+        string Now(bool utc) => Values.FormatDateTime(utc ? DateTime.UtcNow : DateTime.Now);
+        _cn.CreateFunction("serverproperty", (string p) => p.Equals("ProductVersion", StringComparison.OrdinalIgnoreCase) ? Server.ProductVersion : null);
+        _cn.CreateFunction("has_dbaccess", (string db) => _server.Exists(db) ? (_server.HasAccess(db, _login) ? 1L : 0L) : (long?)null);
+        _cn.CreateFunction("is_srvrolemember", (string role) => role.Equals("sysadmin", StringComparison.OrdinalIgnoreCase) && _login.Sysadmin ? 1L : 0L);
+        _cn.CreateFunction("is_member", (string role) => _server.IsMember(_cn, _login, role) ? 1L : 0L);
+        _cn.CreateFunction("xact_state", () => _tranCount > 0 ? 1L : 0L);
+        _cn.CreateFunction("error_number", () => (long?)_caught?.Number);
+        _cn.CreateFunction("error_message", () => _caught?.Message);
+        _cn.CreateFunction("error_severity", () => (long?)_caught?.Severity);
+        _cn.CreateFunction("getutcdate", () => Now(true), false);
+        _cn.CreateFunction("sysutcdatetime", () => Now(true), false);
+        _cn.CreateFunction("getdate", () => Now(false), false);
+        _cn.CreateFunction("sysdatetime", () => Now(false), false);
+        _cn.CreateFunction("newid", () => Guid.NewGuid().ToString("D"), false);
+        _cn.CreateFunction("db_name", () => Database);
+        _cn.CreateFunction("suser_sname", () => _login.Name);
+        _cn.CreateFunction("datediff", (string part, object a, object b) =>
+            a == null || b == null ? (long?)null : DateDiff(part, Values.ParseDateTime(a), Values.ParseDateTime(b)));
+        _cn.CreateFunction("dateadd", (string part, long n, object d) => d == null ? null : Values.FormatDateTime(DateAdd(part, n, Values.ParseDateTime(d))));
+        _cn.CreateFunction("object_id", (string name) => ObjectId(name, null));
+        _cn.CreateFunction("object_id", (string name, string type) => ObjectId(name, type));
+    }
+
+    private static long DateDiff(string part, DateTime a, DateTime b) => part switch
+    {
+        "second" or "ss" or "s" => (long)Math.Floor((b - a).TotalSeconds) + (b.Millisecond < a.Millisecond && b > a ? 1 : 0),
+        "minute" or "mi" or "n" => (long)(new DateTime(b.Year, b.Month, b.Day, b.Hour, b.Minute, 0) - new DateTime(a.Year, a.Month, a.Day, a.Hour, a.Minute, 0)).TotalMinutes,
+        "hour" or "hh" => (long)(b.Date.AddHours(b.Hour) - a.Date.AddHours(a.Hour)).TotalHours,
+        "day" or "dd" or "d" => (long)(b.Date - a.Date).TotalDays,
+        "millisecond" or "ms" => (long)(b - a).TotalMilliseconds,
+        _ => throw new TSqlError(155, $"'{part}' is not a recognized datediff option.")
+    };
+
+    private static DateTime DateAdd(string part, long n, DateTime d) => part switch
+    {
+        "second" or "ss" or "s" => d.AddSeconds(n),
+        "minute" or "mi" or "n" => d.AddMinutes(n),
+        "hour" or "hh" => d.AddHours(n),
+        "day" or "dd" or "d" => d.AddDays(n),
+        "month" or "mm" or "m" => d.AddMonths((int)n),
+        "year" or "yy" or "yyyy" => d.AddYears((int)n),
+        "millisecond" or "ms" => d.AddMilliseconds(n),
+        _ => throw new TSqlError(155, $"'{part}' is not a recognized dateadd option.")
+    };
+
+    private long? ObjectId(string name, string type)
+    {
+        var parts = name.Split('.').Select(p => p.Trim('[', ']')).ToArray();
+        var obj = parts[^1];
+        if (type == null || type.Trim().Equals("P", StringComparison.OrdinalIgnoreCase))
+            if (Server.Scalar(_cn, "SELECT rowid FROM __procs WHERE name = @n", ("@n", obj)) is long p) return 1_000_000 + p;
+        if (type == null || type.Trim().Equals("U", StringComparison.OrdinalIgnoreCase))
+            if (Server.Scalar(_cn, "SELECT rowid FROM sqlite_master WHERE type = 'table' AND name = @n COLLATE NOCASE", ("@n", obj)) is long t) return t;
+        return null;
+    }
+
+    // ---------------------------------------------------------------- batches and procedures
+
+    /// <summary>Runs a batch; an error that no CATCH takes ends the batch and rolls back an open transaction.</summary>
+    public void ExecuteBatch(string sql)
+    {
+        try
+        {
+            var tokens = TSqlParser.Tokenize(sql);
+            if (tokens.Count >= 2 && (tokens[0].Is("CREATE") || tokens[0].Is("ALTER")) && (tokens[1].Is("PROCEDURE") || tokens[1].Is("PROC")))
+            {
+                StoreProcedure(tokens, sql, tokens[0].Is("ALTER"));
+                _sink.Done(null, false);
+                return;
+            }
+            foreach (var stmt in TSqlParser.Parse(tokens))
+                Exec(stmt);
+        }
+        catch (ReturnSignal)
+        {
+        }
+        catch (SqliteException e)
+        {
+            AbortTransaction();
+            throw TSqlError.From(e);
+        }
+        catch (TSqlError)
+        {
+            AbortTransaction();
+            throw;
+        }
+    }
+
+    private void AbortTransaction()
+    {
+        if (_tranCount > 0)
+        {
+            try { Raw("ROLLBACK"); } catch (SqliteException) { }
+            _tranCount = 0;
+        }
+    }
+
+    /// <summary>Runs a stored procedure (or sp_executesql); returns its return status and sets output values.</summary>
+    public int ExecuteProcedure(string name, List<ProcArg> args, Dictionary<string, object> outputs)
+    {
+        var savedVars = _vars;
+        bool savedInProc = _inProc;
+        _vars = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
+        _inProc = true;
+        try
+        {
+            if (name.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
+            {
+                foreach (var a in args.Skip(2))
+                    _vars[a.Name] = new Variable { Value = a.Value };
+                ExecuteBatch(args[0].Value?.ToString() ?? "");
+                foreach (var a in args.Skip(2).Where(a => a.IsOutput))
+                    outputs[a.Name] = _vars[a.Name].Value;
+                return 0;
+            }
+            return CallStored(name, args, outputs);
+        }
+        catch (SqliteException e)
+        {
+            AbortTransaction();
+            throw TSqlError.From(e);
+        }
+        catch (TSqlError)
+        {
+            AbortTransaction();
+            throw;
+        }
+        finally
+        {
+            _vars = savedVars;
+            _inProc = savedInProc;
+        }
+    }
+
+    private sealed record ProcParam(string Name, string Type, List<Token> Default, bool IsOutput);
+    private sealed record ProcDef(string Name, List<ProcParam> Params, List<Stmt> Body);
+    private static readonly Dictionary<string, ProcDef> ProcCache = new();
+
+    private ProcDef LoadProc(string name)
+    {
+        var text = (string)Server.Scalar(_cn, "SELECT definition FROM __procs WHERE name = @n", ("@n", name))
+            ?? throw new TSqlError(2812, $"Could not find stored procedure '{name}'.");
+        lock (ProcCache)
+        {
+            if (ProcCache.TryGetValue(text, out var cached)) return cached;
+        }
+        var t = TSqlParser.Tokenize(text);
+        int i = 2;
+        var procName = TSqlParser.ReadName(t, ref i);
+        int asIdx = TSqlParser.IndexOfWord(t, "AS", i);
+        var header = t.GetRange(i, asIdx - i);
+        if (header.Count > 0 && header[0].IsSym("(") && header[^1].IsSym(")")) header = header.GetRange(1, header.Count - 2);
+        var ps = new List<ProcParam>();
+        if (header.Count > 0)
+        {
+            foreach (var part in TSqlParser.SplitCommas(header))
+            {
+                int eq = part.FindIndex(x => x.IsSym("="));
+                bool output = part.Any(x => x.Is("OUTPUT") || x.Is("OUT"));
+                var typeEnd = eq >= 0 ? eq : part.FindIndex(x => x.Is("OUTPUT") || x.Is("OUT"));
+                if (typeEnd < 0) typeEnd = part.Count;
+                var def = eq < 0 ? null : part.GetRange(eq + 1, part.Count - eq - 1).Where(x => !x.Is("OUTPUT") && !x.Is("OUT")).ToList();
+                ps.Add(new ProcParam(part[0].Text, string.Join(" ", part.GetRange(1, typeEnd - 1)), def, output));
+            }
+        }
+        var proc = new ProcDef(procName, ps, TSqlParser.Parse(t.GetRange(asIdx + 1, t.Count - asIdx - 1)));
+        lock (ProcCache) ProcCache[text] = proc;
+        return proc;
+    }
+
+    private int CallStored(string name, List<ProcArg> args, Dictionary<string, object> outputs)
+    {
+        var proc = LoadProc(name);
+        for (int k = 0; k < proc.Params.Count; k++)
+        {
+            var p = proc.Params[k];
+            var arg = args.FirstOrDefault(a => a.Name != null && a.Name.Equals(p.Name, StringComparison.OrdinalIgnoreCase))
+                ?? (k < args.Count && args[k].Name == null ? args[k] : null);
+            object value;
+            if (arg != null) value = arg.Value;
+            else if (p.Default != null) value = EvalScalar(p.Default);
+            else throw new TSqlError(201, $"Procedure or function '{proc.Name}' expects parameter '{p.Name}', which was not supplied.");
+            _vars[p.Name] = new Variable { Value = Coerce(value, p.Type), Type = p.Type };
+        }
+        foreach (var a in args.Where(a => a.Name != null && !proc.Params.Any(p => p.Name.Equals(a.Name, StringComparison.OrdinalIgnoreCase))))
+            throw new TSqlError(8145, $"{a.Name} is not a parameter for procedure {proc.Name}.");
+
+        object ret = 0L;
+        try
+        {
+            foreach (var stmt in proc.Body) Exec(stmt);
+        }
+        catch (ReturnSignal r)
+        {
+            ret = r.Value ?? 0L;
+        }
+        foreach (var p in proc.Params.Where(p => p.IsOutput))
+            outputs[p.Name] = _vars[p.Name].Value;
+        return (int)Values.ToLong(ret);
+    }
+
+    private void StoreProcedure(List<Token> tokens, string sql, bool alter)
+    {
+        int i = 2;
+        var name = TSqlParser.ReadName(tokens, ref i);
+        bool exists = Server.Scalar(_cn, "SELECT 1 FROM __procs WHERE name = @n", ("@n", name)) != null;
+        if (exists && !alter) throw new TSqlError(2714, $"There is already an object named '{name}' in the database.");
+        if (!exists && alter) throw new TSqlError(208, $"Invalid object name '{name}'.");
+        Server.Exec(_cn, "INSERT OR REPLACE INTO __procs (name, definition) VALUES (@n, @d)", ("@n", name), ("@d", sql));
+    }
+
+    // ---------------------------------------------------------------- statements
+
+    private void Exec(Stmt stmt)
+    {
+        switch (stmt)
+        {
+            case BlockStmt b:
+                foreach (var s in b.Body) Exec(s);
+                break;
+            case IfStmt f:
+                if (EvalBool(f.Condition)) Exec(f.Then);
+                else if (f.Else != null) Exec(f.Else);
+                break;
+            case WhileStmt w:
+                for (int guard = 0; EvalBool(w.Condition); guard++)
+                {
+                    if (guard > 1_000_000) throw new TSqlError(50000, "Stand-in: WHILE loop did not end.");
+                    Exec(w.Body);
+                }
+                break;
+            case TryCatchStmt tc:
+                try
+                {
+                    foreach (var s in tc.Try) Exec(s);
+                }
+                catch (Exception e) when (e is TSqlError or SqliteException)
+                {
+                    var saved = _caught;
+                    _caught = e as TSqlError ?? TSqlError.From((SqliteException)e);
+                    try
+                    {
+                        foreach (var s in tc.Catch) Exec(s);
+                    }
+                    finally
+                    {
+                        _caught = saved;
+                    }
+                }
+                break;
+            case SimpleStmt s:
+                try
+                {
+                    ExecSimple(s.Tokens);
+                }
+                catch (SqliteException e)
+                {
+                    throw TSqlError.From(e);
+                }
+                break;
+        }
+    }
+
+    private void ExecSimple(List<Token> t)
+    {
+        string head = t[0].Upper;
+        switch (head)
+        {
+            case "SET":
+                if (t[1].Kind == Tok.Var)
+                {
+                    var v = Var(t[1].Text);
+                    var value = EvalScalar(t.GetRange(3, t.Count - 3));
+                    v.Value = t[2].Text switch
+                    {
+                        "+=" => Values.ToDouble(v.Value) + Values.ToDouble(value),
+                        "-=" => Values.ToDouble(v.Value) - Values.ToDouble(value),
+                        _ => Coerce(value, v.Type)
+                    };
+                }
+                else if (t[1].Is("NOCOUNT"))
+                {
+                    _noCount = t[2].Is("ON");
+                }
+                return;
+            case "DECLARE":
+                foreach (var part in TSqlParser.SplitCommas(t.GetRange(1, t.Count - 1)))
+                {
+                    int eq = part.FindIndex(x => x.IsSym("="));
+                    var type = string.Join(" ", part.GetRange(1, (eq < 0 ? part.Count : eq) - 1));
+                    var value = eq < 0 ? null : EvalScalar(part.GetRange(eq + 1, part.Count - eq - 1));
+                    _vars[part[0].Text] = new Variable { Value = Coerce(value, type), Type = type };
+                }
+                return;
+            case "SELECT":
+                if (t.Count > 2 && t[1].Kind == Tok.Var && t[2].IsSym("=")) SelectAssign(t);
+                else Query(t);
+                return;
+            case "INSERT":
+            case "DELETE":
+                NonQuery(t);
+                return;
+            case "UPDATE":
+                NonQuery(Translator.RewriteUpdateFrom(t));
+                return;
+            case "TRUNCATE":
+                NonQuery(new List<Token> { new(Tok.Word, "DELETE"), new(Tok.Word, "FROM") }.Concat(t.Skip(2)).ToList());
+                return;
+            case "BEGIN":
+                if (_tranCount++ == 0) Raw("BEGIN");
+                return;
+            case "COMMIT":
+                if (_tranCount == 0) throw new TSqlError(3902, "The COMMIT TRANSACTION request has no corresponding BEGIN TRANSACTION.");
+                if (--_tranCount == 0) Raw("COMMIT");
+                return;
+            case "ROLLBACK":
+                if (_tranCount == 0) throw new TSqlError(3903, "The ROLLBACK TRANSACTION request has no corresponding BEGIN TRANSACTION.");
+                _tranCount = 0;
+                Raw("ROLLBACK");
+                return;
+            case "RETURN":
+                throw new ReturnSignal(t.Count > 1 ? EvalScalar(t.GetRange(1, t.Count - 1)) : 0L);
+            case "THROW":
+                if (t.Count == 1) throw _caught ?? new TSqlError(10704, "To rethrow an error, a THROW statement must be used inside a CATCH block.");
+                var args = TSqlParser.SplitCommas(t.GetRange(1, t.Count - 1));
+                throw new TSqlError((int)Values.ToLong(EvalScalar(args[0])), EvalScalar(args[1])?.ToString(), 16);
+            case "RAISERROR":
+            {
+                var ra = TSqlParser.SplitCommas(t.GetRange(2, t.Count - 3));
+                var msg = EvalScalar(ra[0])?.ToString();
+                var severity = Values.ToLong(EvalScalar(ra[1]));
+                if (severity > 10) throw new TSqlError(50000, msg, (byte)severity);
+                _sink.Info(msg);
+                return;
+            }
+            case "PRINT":
+                _sink.Info(EvalScalar(t.GetRange(1, t.Count - 1))?.ToString());
+                return;
+            case "USE":
+            {
+                var old = Database;
+                SwitchDatabase(t[1].Text);
+                _sink.DatabaseChanged(Database, old);
+                return;
+            }
+            case "EXEC":
+            case "EXECUTE":
+                ExecStatement(t);
+                return;
+            case "GRANT":
+            case "DENY":
+            case "REVOKE":
+                _sink.Done(null, _inProc);
+                return;
+            case "CREATE":
+            case "ALTER":
+            case "DROP":
+                Ddl(t);
+                _sink.Done(null, _inProc);
+                return;
+            case "BACKUP":
+                Backup(t);
+                return;
+        }
+        throw new TSqlError(156, $"Incorrect syntax near the keyword '{t[0].Text}' (not supported by the SQL Server stand-in).", 15);
+    }
+
+    private void Raw(string sql) => Server.Exec(_cn, sql);
+
+    private Variable Var(string name) => _vars.TryGetValue(name, out var v) ? v
+        : throw new TSqlError(137, $"Must declare the scalar variable \"{name}\".", 15);
+
+    private static object Coerce(object value, string type)
+    {
+        if (value == null || type == null) return value;
+        var ty = type.ToLowerInvariant();
+        if (ty.StartsWith("bit")) return Values.ToLong(value) != 0 ? 1L : 0L;
+        if (ty.StartsWith("int") || ty.StartsWith("bigint") || ty.StartsWith("smallint") || ty.StartsWith("tinyint")) return Values.ToLong(value);
+        if (ty.StartsWith("float") || ty.StartsWith("real") || ty.StartsWith("decimal") || ty.StartsWith("numeric")) return Values.ToDouble(value);
+        if (ty.Contains("char")) return Values.ToText(value);
+        return value;
+    }
+
+    private SqliteCommand Command(List<Token> tokens, string prefix = "", string suffix = "")
+    {
+        var used = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        var cmd = _cn.CreateCommand();
+        cmd.CommandText = prefix + Translator.Translate(tokens, used) + suffix;
+        foreach (var name in used)
+        {
+            object value = name.ToLowerInvariant() switch
+            {
+                "@__databases" => JsonSerializer.Serialize(_server.DatabaseNames()),
+                "@__rowcount" => _rowCount,
+                "@__trancount" => (long)_tranCount,
+                _ => Var(name).Value
+            };
+            cmd.Parameters.AddWithValue(name, value ?? DBNull.Value);
+        }
+        return cmd;
+    }
+
+    private object EvalScalar(List<Token> tokens)
+    {
+        using var cmd = Command(tokens, "SELECT ");
+        return Values.Normalize(cmd.ExecuteScalar());
+    }
+
+    private bool EvalBool(List<Token> tokens)
+    {
+        using var cmd = Command(tokens, "SELECT CASE WHEN ", " THEN 1 ELSE 0 END");
+        return Values.ToLong(cmd.ExecuteScalar()) == 1;
+    }
+
+    private void NonQuery(List<Token> tokens)
+    {
+        using var cmd = Command(tokens);
+        _rowCount = cmd.ExecuteNonQuery();
+        _sink.Done(_noCount ? null : _rowCount, _inProc);
+    }
+
+    private void SelectAssign(List<Token> t)
+    {
+        int end = new[] { "FROM", "WHERE", "ORDER", "GROUP" }.Select(w => TSqlParser.IndexOfWord(t, w)).Where(x => x > 0).DefaultIfEmpty(t.Count).Min();
+        var items = TSqlParser.SplitCommas(t.GetRange(1, end - 1));
+        var query = new List<Token> { t[0] };
+        for (int k = 0; k < items.Count; k++)
+        {
+            if (k > 0) query.Add(new Token(Tok.Sym, ","));
+            query.AddRange(items[k].Skip(2));
+        }
+        query.AddRange(t.Skip(end));
+        using var cmd = Command(query);
+        using var r = cmd.ExecuteReader();
+        _rowCount = 0;
+        while (r.Read())
+        {
+            _rowCount++;
+            for (int k = 0; k < items.Count; k++)
+            {
+                var v = Var(items[k][0].Text);
+                v.Value = Coerce(Values.Normalize(r.GetValue(k)), v.Type);
+            }
+        }
+    }
+
+    private void Query(List<Token> t)
+    {
+        using var cmd = Command(t);
+        using var r = cmd.ExecuteReader();
+        var rows = new List<object[]>();
+        var declared = new string[r.FieldCount];
+        while (r.Read())
+        {
+            if (rows.Count == 0)
+                for (int k = 0; k < r.FieldCount; k++) declared[k] = r.GetDataTypeName(k);
+            var row = new object[r.FieldCount];
+            for (int k = 0; k < row.Length; k++) row[k] = Values.Normalize(r.GetValue(k));
+            rows.Add(row);
+        }
+        var columns = new List<(string, TdsType)>();
+        for (int k = 0; k < r.FieldCount; k++)
+            columns.Add((r.GetName(k), ColumnType(declared[k], rows.Select(x => x[k]).Where(x => x != null).ToList())));
+        _rowCount = rows.Count;
+        _sink.ResultSet(columns, rows);
+        _sink.Done(_noCount ? null : rows.Count, _inProc);
+    }
+
+    /// <summary>The SQL Server type of a result column: the declared type where SQLite knows it, else what the values are.</summary>
+    private static TdsType ColumnType(string declared, List<object> values)
+    {
+        var d = (declared ?? "").ToLowerInvariant();
+        bool storageName = declared is null or "INTEGER" or "REAL" or "TEXT" or "BLOB";
+        if (!storageName)
+        {
+            if (d.StartsWith("bit")) return TdsType.Bool;
+            if (d.StartsWith("tinyint")) return TdsType.Int(1);
+            if (d.StartsWith("smallint")) return TdsType.Int(2);
+            if (d.StartsWith("bigint")) return TdsType.Int(8);
+            if (d.StartsWith("int")) return TdsType.Int(4);
+            if (d.StartsWith("float") || d.StartsWith("real") || d.StartsWith("decimal") || d.StartsWith("numeric") || d.StartsWith("money")) return TdsType.Float;
+            if (d.StartsWith("date") || d.StartsWith("smalldatetime")) return TdsType.DateTime2;
+            if (d.StartsWith("uniqueidentifier")) return TdsType.UniqueIdentifier;
+            if (d.Contains("binary") || d == "image") return TdsType.Binary;
+        }
+        if (values.Count == 0) return TdsType.Text;
+        if (values.All(v => v is long)) return values.All(v => (long)v is >= int.MinValue and <= int.MaxValue) ? TdsType.Int(4) : TdsType.Int(8);
+        if (values.All(v => v is long or double)) return TdsType.Float;
+        if (values.All(v => v is byte[])) return TdsType.Binary;
+        if (values.All(v => v is string s && Values.LooksLikeDateTime(s))) return TdsType.DateTime2;
+        return TdsType.Text;
+    }
+
+    private void ExecStatement(List<Token> t)
+    {
+        int i = 1;
+        string retVar = null;
+        if (t[1].Kind == Tok.Var && t[2].IsSym("="))
+        {
+            retVar = t[1].Text;
+            i = 3;
+        }
+        var name = TSqlParser.ReadName(t, ref i);
+        var args = new List<ProcArg>();
+        var outVars = new Dictionary<string, string>();
+        if (i < t.Count)
+        {
+            foreach (var part in TSqlParser.SplitCommas(t.GetRange(i, t.Count - i)))
+            {
+                bool output = part[^1].Is("OUTPUT") || part[^1].Is("OUT");
+                var expr = output ? part.GetRange(0, part.Count - 1) : part;
+                string argName = null;
+                if (expr.Count > 2 && expr[0].Kind == Tok.Var && expr[1].IsSym("="))
+                {
+                    argName = expr[0].Text;
+                    expr = expr.GetRange(2, expr.Count - 2);
+                }
+                if (output) outVars[argName ?? $"#{args.Count}"] = expr[0].Text;
+                args.Add(new ProcArg(argName, EvalScalar(expr), output, null));
+            }
+        }
+        if (name.Equals("sp_addrolemember", StringComparison.OrdinalIgnoreCase))
+        {
+            AddRoleMember(args[0].Value.ToString(), args[1].Value.ToString());
+            _sink.Done(null, _inProc);
+            return;
+        }
+        var outputs = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        bool saved = _inProc;
+        _inProc = true;
+        int ret;
+        var savedVars = _vars;
+        _vars = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
+        try
+        {
+            ret = CallStored(name, args, outputs);
+        }
+        finally
+        {
+            _vars = savedVars;
+            _inProc = saved;
+        }
+        foreach (var (param, variable) in outVars)
+            if (outputs.TryGetValue(param, out var value)) Var(variable).Value = value;
+        if (retVar != null) Var(retVar).Value = (long)ret;
+    }
+
+    private void AddRoleMember(string role, string member)
+    {
+        if (Server.Scalar(_cn, "SELECT 1 FROM __roles WHERE name = @r", ("@r", role)) == null && !role.StartsWith("db_", StringComparison.OrdinalIgnoreCase))
+            throw new TSqlError(15151, $"Cannot alter the role '{role}', because it does not exist or you do not have permission.");
+        Server.Exec(_cn, "INSERT OR IGNORE INTO __role_members (role, member) VALUES (@r, @m)", ("@r", role), ("@m", member));
+    }
+
+    private void RequireSysadmin()
+    {
+        if (!_login.Sysadmin) throw new TSqlError(262, "Permission denied in database.", 14);
+    }
+
+    private void Ddl(List<Token> t)
+    {
+        string what = t[1].Upper;
+        string verb = t[0].Upper;
+        int i = 2;
+        if (verb == "CREATE" && (what is "UNIQUE" or "NONCLUSTERED" or "CLUSTERED")) what = "INDEX";
+        switch (verb, what)
+        {
+            case ("CREATE", "TABLE"):
+                Raw(Translator.TranslateCreateTable(t));
+                return;
+            case ("CREATE", "INDEX"):
+            case ("DROP", "TABLE"):
+            case ("DROP", "INDEX"):
+            case ("ALTER", "TABLE"):
+                Raw(Translator.Translate(t.Where(x => !x.Is("CLUSTERED") && !x.Is("NONCLUSTERED")).ToList()));
+                return;
+            case ("DROP", "PROCEDURE"):
+            case ("DROP", "PROC"):
+                Server.Exec(_cn, "DELETE FROM __procs WHERE name = @n", ("@n", TSqlParser.ReadName(t, ref i)));
+                return;
+            case ("CREATE", "ROLE"):
+                Server.Exec(_cn, "INSERT INTO __roles (name) VALUES (@n)", ("@n", t[2].Text));
+                return;
+            case ("ALTER", "ROLE"):
+                if (t[3].Is("ADD")) AddRoleMember(t[2].Text, t[5].Text);
+                else Server.Exec(_cn, "DELETE FROM __role_members WHERE role = @r AND member = @m", ("@r", t[2].Text), ("@m", t[5].Text));
+                return;
+            case ("CREATE", "LOGIN"):
+            {
+                RequireSysadmin();
+                int pwd = t.FindIndex(x => x.Is("PASSWORD"));
+                if (_server.FindLogin(t[2].Text) != null)
+                    throw new TSqlError(15025, $"The server principal '{t[2].Text}' already exists.");
+                _server.SetLogin(t[2].Text, t[pwd + 2].Text, false);
+                return;
+            }
+            case ("ALTER", "LOGIN"):
+            {
+                RequireSysadmin();
+                int pwd = t.FindIndex(x => x.Is("PASSWORD"));
+                var login = _server.FindLogin(t[2].Text) ?? throw new TSqlError(15151, $"Cannot alter the login '{t[2].Text}'.");
+                if (pwd > 0) _server.SetLogin(login.Name, t[pwd + 2].Text, login.Sysadmin);
+                return;
+            }
+            case ("DROP", "LOGIN"):
+                RequireSysadmin();
+                using (var master = _server.Open("master"))
+                    Server.Exec(master, "DELETE FROM __logins WHERE name = @n", ("@n", t[2].Text));
+                return;
+            case ("CREATE", "USER"):
+            {
+                int loginIdx = t.FindIndex(x => x.Is("LOGIN"));
+                var loginName = loginIdx > 0 ? t[loginIdx + 1].Text : t[2].Text;
+                if (_server.FindLogin(loginName) == null)
+                    throw new TSqlError(15007, $"'{loginName}' is not a valid login or you do not have permission.");
+                Server.Exec(_cn, "INSERT INTO __users (name, login) VALUES (@n, @l)", ("@n", t[2].Text), ("@l", loginName));
+                return;
+            }
+            case ("DROP", "USER"):
+                Server.Exec(_cn, "DELETE FROM __users WHERE name = @n; DELETE FROM __role_members WHERE member = @n", ("@n", t[2].Text));
+                return;
+            case ("CREATE", "DATABASE"):
+                RequireSysadmin();
+                _server.CreateDatabase(t[2].Text);
+                return;
+            case ("DROP", "DATABASE"):
+                RequireSysadmin();
+                SqliteConnection.ClearAllPools();
+                foreach (var f in new[] { "", "-wal", "-shm" }) File.Delete(_server.DbPath(t[2].Text) + f);
+                return;
+        }
+        throw new TSqlError(156, $"Incorrect syntax near '{t[1].Text}' (not supported by the SQL Server stand-in).", 15);
+    }
+
+    /// <summary>BACKUP DATABASE [x] TO DISK = 'file': a copy of the database file, with progress messages.</summary>
+    private void Backup(List<Token> t)
+    {
+        RequireSysadmin();
+        var db = t[2].Text;
+        int disk = t.FindIndex(x => x.Is("DISK"));
+        var file = t[disk + 2].Text;
+        if (!_server.Exists(db)) throw new TSqlError(911, $"Database '{db}' does not exist.");
+        if (File.Exists(file)) File.Delete(file);
+        using (var source = _server.Open(db))
+            Server.Exec(source, "VACUUM INTO @f", ("@f", file));
+        foreach (var pct in new[] { 10, 20, 30, 40, 50, 60, 70, 80, 90, 100 })
+            _sink.Info($"{pct} percent processed.");
+        _sink.Info($"BACKUP DATABASE successfully processed {new FileInfo(file).Length / 8192} pages.");
+        _sink.Done(null, _inProc);
+    }
+}
