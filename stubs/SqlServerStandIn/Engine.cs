@@ -11,7 +11,7 @@ namespace SqlServerStandIn;
 public interface IResultSink
 {
     void ResultSet(List<(string Name, TdsType Type)> columns, List<object[]> rows);
-    void Done(long? count, bool inProc);
+    void Done(long? count, bool inProc, bool select = false);
     void Info(string message);
     void DatabaseChanged(string newDb, string oldDb);
 }
@@ -178,8 +178,9 @@ public sealed class Engine : IDisposable
     /// <summary>Runs a stored procedure (or sp_executesql); returns its return status and sets output values.</summary>
     public int ExecuteProcedure(string name, List<ProcArg> args, Dictionary<string, object> outputs)
     {
+        // SET options made inside a procedure or sp_executesql end with it.
         var savedVars = _vars;
-        bool savedInProc = _inProc;
+        bool savedInProc = _inProc, savedNoCount = _noCount;
         _vars = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
         _inProc = true;
         try
@@ -209,6 +210,7 @@ public sealed class Engine : IDisposable
         {
             _vars = savedVars;
             _inProc = savedInProc;
+            _noCount = savedNoCount;
         }
     }
 
@@ -543,7 +545,7 @@ public sealed class Engine : IDisposable
             columns.Add((r.GetName(k), ColumnType(declared[k], rows.Select(x => x[k]).Where(x => x != null).ToList())));
         _rowCount = rows.Count;
         _sink.ResultSet(columns, rows);
-        _sink.Done(_noCount ? null : rows.Count, _inProc);
+        _sink.Done(_noCount ? null : rows.Count, _inProc, select: true);
     }
 
     /// <summary>The SQL Server type of a result column: the declared type where SQLite knows it, else what the values are.</summary>
@@ -606,7 +608,7 @@ public sealed class Engine : IDisposable
             return;
         }
         var outputs = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-        bool saved = _inProc;
+        bool saved = _inProc, savedNoCount = _noCount;
         _inProc = true;
         int ret;
         var savedVars = _vars;
@@ -619,6 +621,7 @@ public sealed class Engine : IDisposable
         {
             _vars = savedVars;
             _inProc = saved;
+            _noCount = savedNoCount;
         }
         foreach (var (param, variable) in outVars)
             if (outputs.TryGetValue(param, out var value)) Var(variable).Value = value;

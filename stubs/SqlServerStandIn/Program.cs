@@ -108,7 +108,7 @@ public static class Program
     private sealed class NullSink : IResultSink
     {
         public void ResultSet(List<(string Name, TdsType Type)> columns, List<object[]> rows) { }
-        public void Done(long? count, bool inProc) { }
+        public void Done(long? count, bool inProc, bool select = false) { }
         public void Info(string message) { }
         public void DatabaseChanged(string newDb, string oldDb) { }
     }

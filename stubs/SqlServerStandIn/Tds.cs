@@ -447,11 +447,12 @@ public sealed class TdsWriter
     public void UsVarChar(string s) { s ??= ""; UShort((ushort)s.Length); Bytes(Encoding.Unicode.GetBytes(s)); }
 
     // --- tokens ---
-    public void Done(byte token, ushort status, long? count)
+    /// <summary>curCmd 0xC1 marks a SELECT, whose count the client does not take as rows affected.</summary>
+    public void Done(byte token, ushort status, long? count, ushort curCmd = 0)
     {
         Byte(token);
         UShort((ushort)(status | (count.HasValue ? 0x10 : 0)));
-        UShort(0xC1);
+        UShort(curCmd);
         Long(count ?? 0);
     }
 

@@ -277,7 +277,8 @@ public sealed class TdsSession : IResultSink
         }
     }
 
-    public void Done(long? count, bool inProc) => _out.Done(inProc || _inRpcReply ? (byte)0xFF : (byte)0xFD, 0x01, count);
+    public void Done(long? count, bool inProc, bool select = false) =>
+        _out.Done(inProc || _inRpcReply ? (byte)0xFF : (byte)0xFD, 0x01, count, select ? (ushort)0xC1 : (ushort)0xC5);
 
     public void Info(string message) => _out.Error(new TSqlError(0, message ?? "", 0), info: true);
 
