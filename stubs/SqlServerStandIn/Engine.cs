@@ -389,7 +389,9 @@ public sealed class Engine : IDisposable
                 NonQuery(new List<Token> { new(Tok.Word, "DELETE"), new(Tok.Word, "FROM") }.Concat(t.Skip(2)).ToList());
                 return;
             case "BEGIN":
-                if (_tranCount++ == 0) Raw("BEGIN");
+                // IMMEDIATE takes the write lock at once, so concurrent sessions queue here
+                // instead of failing on a stale snapshot later.
+                if (_tranCount++ == 0) Raw("BEGIN IMMEDIATE");
                 return;
             case "COMMIT":
                 if (_tranCount == 0) throw new TSqlError(3902, "The COMMIT TRANSACTION request has no corresponding BEGIN TRANSACTION.");

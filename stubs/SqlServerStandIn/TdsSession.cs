@@ -191,6 +191,32 @@ public sealed class TdsSession : IResultSink
             case PacketType.Rpc:
                 Rpc(msg);
                 return;
+            case PacketType.TransactionManager:
+            {
+                // Begin (5), commit (7) or rollback (8) of a client transaction, announced back
+                // with its descriptor as SQL Server does.
+                var r = new TdsReader(msg);
+                r.Pos = r.Int();
+                int request = r.UShort();
+                try
+                {
+                    _engine.ExecuteBatch(request switch { 5 => "BEGIN TRANSACTION", 7 => "COMMIT TRANSACTION", 8 => "ROLLBACK TRANSACTION",
+                        _ => throw new TSqlError(40000, $"Stand-in: transaction request {request} is not supported.") });
+                    var descriptor = BitConverter.GetBytes(1L);
+                    _out.Byte(0xE3);
+                    _out.UShort(11);
+                    _out.Byte(request switch { 5 => (byte)8, 7 => (byte)9, _ => (byte)10 });
+                    if (request == 5) { _out.Byte(8); _out.Bytes(descriptor); _out.Byte(0); }
+                    else { _out.Byte(0); _out.Byte(8); _out.Bytes(descriptor); }
+                    _out.Done(0xFD, 0, null);
+                }
+                catch (TSqlError e)
+                {
+                    _out.Error(e);
+                    _out.Done(0xFD, 0x02, null);
+                }
+                return;
+            }
             case PacketType.Attention:
                 _out.Done(0xFD, 0x20, null);
                 return;

@@ -1,4 +1,5 @@
 using System.Text;
+using WebSensorParserNetStd.SoapModel;
 using WebSensorParserNetStd.Converters;
 
 namespace CdbIngestService.Converters;
@@ -11,10 +12,11 @@ public class DeviceSoapXmlParser
     {
         // codepage 0 + fallback ISO-8859-1.
         Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-        // Codepage 0 gives the system default ANSI page; a multibyte default is replaced with
-        // ISO-8859-1 (28591) so that every byte maps to one character.
+        // Codepage 0 gives the system default ANSI page; a multibyte default, or none (systems
+        // without an ANSI page), is replaced with ISO-8859-1 (28591) so that every byte maps to
+        // one character.
         _encoding = CodePagesEncodingProvider.Instance.GetEncoding(0);
-        if (!_encoding.IsSingleByte)
+        if (_encoding?.IsSingleByte != true)
             _encoding = Encoding.GetEncoding(28591);
     }
 

@@ -18,6 +18,7 @@ using EvdaBex.Converters.WebSensor2;
 using EvdaBex.Model.Message;
 using WebSensorParser.Verifiers;
 using WebSensorParserNetStd.Converters;
+using WebSensorParserNetStd.SoapModel;
 
 namespace CdbIngestService.Workers;
 
