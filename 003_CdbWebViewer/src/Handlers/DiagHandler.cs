@@ -33,12 +33,14 @@ public static class DiagHandler
 
         try
         {
-            // curVersion is passed by ref so the database version can still be shown when building
-            // the rest of the page; a thrown exception leaves it at "?".
+            // curVersion comes back as an out value so the database version can still be shown
+            // when building the rest of the page; a thrown exception leaves it at "?". The viewer
+            // only reads, so its account needs no write access.
             db = DatabaseDiagnostics.GetDiagHtmlDbDiagnostics(
                 database.Value.SqlConnectionString,
                 versionManager,
-                ref curVersion);
+                out curVersion,
+                requireWriteAccess: false);
         }
         catch (Exception ex)
         {
