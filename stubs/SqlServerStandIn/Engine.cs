@@ -83,6 +83,8 @@ public sealed class Engine : IDisposable
         _cn.CreateFunction("has_dbaccess", (string db) => _server.Exists(db) ? (_server.HasAccess(db, _login) ? 1L : 0L) : (long?)null);
         _cn.CreateFunction("is_srvrolemember", (string role) => role.Equals("sysadmin", StringComparison.OrdinalIgnoreCase) && _login.Sysadmin ? 1L : 0L);
         _cn.CreateFunction("is_member", (string role) => _server.IsMember(_cn, _login, role) ? 1L : 0L);
+        _cn.CreateFunction("is_rolemember", (string role, string member) =>
+            Server.Scalar(_cn, "SELECT 1 FROM __role_members WHERE role = @r AND member = @m", ("@r", role), ("@m", member)) != null ? 1L : 0L);
         _cn.CreateFunction("xact_state", () => _tranCount > 0 ? 1L : 0L);
         _cn.CreateFunction("error_number", () => (long?)_caught?.Number);
         _cn.CreateFunction("error_message", () => _caught?.Message);
@@ -653,9 +655,11 @@ public sealed class Engine : IDisposable
             case ("CREATE", "TABLE"):
                 Raw(Translator.TranslateCreateTable(t));
                 return;
+            case ("DROP", "INDEX"):
+                Raw("DROP INDEX \"" + t[2].Text + "\"");
+                return;
             case ("CREATE", "INDEX"):
             case ("DROP", "TABLE"):
-            case ("DROP", "INDEX"):
             case ("ALTER", "TABLE"):
                 Raw(Translator.Translate(t.Where(x => !x.Is("CLUSTERED") && !x.Is("NONCLUSTERED")).ToList()));
                 return;
@@ -723,7 +727,7 @@ public sealed class Engine : IDisposable
         RequireSysadmin();
         var db = t[2].Text;
         int disk = t.FindIndex(x => x.Is("DISK"));
-        var file = t[disk + 2].Text;
+        var file = t[disk + 2].Kind == Tok.Var ? Var(t[disk + 2].Text).Value?.ToString() : t[disk + 2].Text;
         if (!_server.Exists(db)) throw new TSqlError(911, $"Database '{db}' does not exist.");
         if (File.Exists(file)) File.Delete(file);
         using (var source = _server.Open(db))

@@ -481,7 +481,8 @@ public sealed class TdsWriter
         {
             Int(0); UShort(0x0009); // nullable, updatable unknown
             type.Write(this);
-            BVarChar(name);
+            // An expression without an alias has no name in SQL Server; SQLite names it by its text.
+            BVarChar(name.Length > 128 ? "" : name);
         }
     }
 }
