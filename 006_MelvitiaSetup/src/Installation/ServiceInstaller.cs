@@ -432,7 +432,7 @@ namespace Melvitia.Setup.Installation
 
 		public void ConfigureDatalink(Parameters parameters)
 		{
-			ServiceHelper.StartStopService("DataLink Service", "DataLinkSvc", ServiceControlEnum.Stop);
+			ServiceHelper.StartStopService("DataLinkSvc", "DataLink Service", ServiceControlEnum.Stop);
 
 			using (RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
 			{
@@ -486,7 +486,7 @@ namespace Melvitia.Setup.Installation
 				}
 			}
 
-			ServiceHelper.StartStopService("DataLink Service", "DataLinkSvc", ServiceControlEnum.Start);
+			ServiceHelper.StartStopService("DataLinkSvc", "DataLink Service", ServiceControlEnum.Start);
 		}
 
 		public void ConfigureAlarmNotifier(Parameters parameters)
@@ -805,7 +805,7 @@ namespace Melvitia.Setup.Installation
 
 			try
 			{
-				if (ServiceHelper.GetServiceState(svcProgName) != ServiceState.Running)
+				if (ServiceHelper.GetServiceState(svcProgName) != ServiceBaseState.Running)
 				{
 					text = LocalStr.NotStarted;
 					return false;

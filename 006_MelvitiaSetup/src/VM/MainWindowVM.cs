@@ -97,7 +97,7 @@ namespace Melvitia.Setup.VM
             if (CurrentPageVM is WelcomePageVM)
             {
                 WelcomePageVM vm = (CurrentPageVM as WelcomePageVM);
-                if (vm.WhatToDo == WelcomePageVM.WhatToDoEnum.Automatically)
+                if (vm.WhatToDo == WelcomePageVM.WhatToDoEnum.FullAuto)
                 {
                     if (await ShowDialogAsync(DlgTypeEnum.Question, LocalStr.FromThisMomentPreparationWizardStartsDoYouWantToContinue, "") != DlgReturnEnum.Yes)
                         return;
@@ -107,7 +107,7 @@ namespace Melvitia.Setup.VM
                 {
                     CurrentPageVM = new ManualPageVM(this);
                 }
-                else if (vm.WhatToDo == WelcomePageVM.WhatToDoEnum.Automatically || vm.WhatToDo == WelcomePageVM.WhatToDoEnum.WithManualPasswords)
+                else if (vm.WhatToDo == WelcomePageVM.WhatToDoEnum.FullAuto || vm.WhatToDo == WelcomePageVM.WhatToDoEnum.AutoWithEnteringPwds)
                 {
                     // Else: leave the WelcomePage
                     if (!vm.OnMoveNext(success: false))
@@ -118,7 +118,7 @@ namespace Melvitia.Setup.VM
 
 
                     // Go to the first wizard page
-                    if (vm.WhatToDo == WelcomePageVM.WhatToDoEnum.Automatically)
+                    if (vm.WhatToDo == WelcomePageVM.WhatToDoEnum.FullAuto)
                     {
                         (CurrentPageVM as InitWizardPageVM).InitWizType = InitWizardPageVM.InitWizTypeEnum.GenPwdsAutomatically;
                         // Full auto starts straight away, so StartAsync skips its own confirmation

@@ -6,9 +6,6 @@ using Melvitia.Setup.Views.Pages;
 using Melvitia.Setup.Common.MVVM;
 using Melvitia.Setup.VM.Pages;
 using Melvitia.Setup.VM.Dialogs;
-using Melvitia.Setup.Common.General;
-using Melvitia.Setup.Common.Control;
-using Melvitia.Setup.VM.Other;
 using Melvitia.Setup.Startup;
 
 namespace Melvitia.Setup.VM.Pages

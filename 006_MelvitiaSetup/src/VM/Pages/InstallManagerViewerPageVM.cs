@@ -4,10 +4,7 @@ using Melvitia.Setup.Views.Pages;
 using Melvitia.Setup.Common.MVVM;
 using Melvitia.Setup.VM.Pages;
 using Melvitia.Setup.VM.Dialogs;
-using Melvitia.Setup.Common.General;
-using Melvitia.Setup.Common.Control;
 using Melvitia.Setup.Installation;
-using Melvitia.Setup.VM.Other;
 
 namespace Melvitia.Setup.VM.Pages
 {

@@ -48,7 +48,7 @@ namespace Melvitia.Setup.VM.Pages
         /// </summary>
         public override async Task OnEnterAsync()
         {
-            await RunOperationAsync(new RecheckWorker(), showNetworkOperationPanel: false);
+            await RunOperationAsync(new RecheckWorker(), refresh: false);
         }
 
         /// <summary>
@@ -271,21 +271,21 @@ namespace Melvitia.Setup.VM.Pages
                 if (!SaPwdWasSet) await SetSaPwdAsync();
                 if (!SaPwdWasSet) return;
 
-                await RunOperationAsync(new InstallMssqlServerWorker(), showNetworkOperationPanel: true);
+                await RunOperationAsync(new InstallMssqlServerWorker(), refresh: true);
             },
                                           o => !mainWindowVM.IsBusy
                                                && CanInstallSqlSrv);
 
             ConfigureTcpCmd = new RelayCommand(async o =>
             {
-                await RunOperationAsync(new ConfigureWorker(), showNetworkOperationPanel: true);
+                await RunOperationAsync(new ConfigureWorker(), refresh: true);
             },
                                                o => !mainWindowVM.IsBusy
                                                     && CanConfigureTcp);
 
             StartServiceCmd = new RelayCommand(async o =>
             {
-                await RunOperationAsync(new StartServiceWorker(), showNetworkOperationPanel: true);
+                await RunOperationAsync(new StartServiceWorker(), refresh: true);
             },
                                                o => !mainWindowVM.IsBusy
                                                     && CanStartService);
@@ -337,15 +337,15 @@ namespace Melvitia.Setup.VM.Pages
                 // A cancelled password dialog ends the whole automatic run.
                 if (!SaPwdWasSet) return;
 
-                await RunOperationAsync(new InstallMssqlServerWorker(), showNetworkOperationPanel: true);
+                await RunOperationAsync(new InstallMssqlServerWorker(), refresh: true);
             }
 
             if (IsCdbInstance)
             {
-                if (CanConfigureTcp) await RunOperationAsync(new ConfigureWorker(), showNetworkOperationPanel: true);
+                if (CanConfigureTcp) await RunOperationAsync(new ConfigureWorker(), refresh: true);
                 if (isTcpConfigured)
                 {
-                    if (CanStartService) await RunOperationAsync(new StartServiceWorker(), showNetworkOperationPanel: true);
+                    if (CanStartService) await RunOperationAsync(new StartServiceWorker(), refresh: true);
                     if (IsServiceRunning)
                     {
                         if (CanSetSaPwd)

@@ -1,4 +1,3 @@
-using Melvitia.Setup.ViewModels.Pages;
 using System.Windows.Controls;
 
 namespace Melvitia.Setup.Views.Pages

@@ -1,7 +1,5 @@
-using Melvitia.Setup.ViewModels.Pages;
 using Melvitia.Setup.Views.Dialogs;
 using System.Windows.Controls;
-using WPFCustomMessageBox;
 
 namespace Melvitia.Setup.Views.Pages
 {
