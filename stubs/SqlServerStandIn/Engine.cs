@@ -139,7 +139,7 @@ public sealed class Engine : IDisposable
     // ---------------------------------------------------------------- batches and procedures
 
     /// <summary>Runs a batch; an error that no CATCH takes ends the batch and rolls back an open transaction.</summary>
-    public void ExecuteBatch(string sql)
+    public void ExecuteBatch(string sql) => AbortTransactionOnError(() =>
     {
         try
         {
@@ -148,13 +148,22 @@ public sealed class Engine : IDisposable
             {
                 StoreProcedure(tokens, sql, tokens[0].Is("ALTER"));
                 _sink.Done(null, false);
-                return;
+                return 0;
             }
             foreach (var stmt in TSqlParser.Parse(tokens))
                 Exec(stmt);
         }
         catch (ReturnSignal)
         {
+        }
+        return 0;
+    });
+
+    private T AbortTransactionOnError<T>(Func<T> body)
+    {
+        try
+        {
+            return body();
         }
         catch (SqliteException e)
         {
@@ -177,36 +186,16 @@ public sealed class Engine : IDisposable
         }
     }
 
-    /// <summary>Runs a stored procedure (or sp_executesql); returns its return status and sets output values.</summary>
-    public int ExecuteProcedure(string name, List<ProcArg> args, Dictionary<string, object> outputs)
+    /// <summary>Variables and SET options made inside a procedure or sp_executesql end with it.</summary>
+    private T ProcScope<T>(Func<T> body)
     {
-        // SET options made inside a procedure or sp_executesql end with it.
         var savedVars = _vars;
         bool savedInProc = _inProc, savedNoCount = _noCount;
         _vars = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
         _inProc = true;
         try
         {
-            if (name.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
-            {
-                foreach (var a in args.Skip(2))
-                    _vars[a.Name] = new Variable { Value = a.Value };
-                ExecuteBatch(args[0].Value?.ToString() ?? "");
-                foreach (var a in args.Skip(2).Where(a => a.IsOutput))
-                    outputs[a.Name] = _vars[a.Name].Value;
-                return 0;
-            }
-            return CallStored(name, args, outputs);
-        }
-        catch (SqliteException e)
-        {
-            AbortTransaction();
-            throw TSqlError.From(e);
-        }
-        catch (TSqlError)
-        {
-            AbortTransaction();
-            throw;
+            return body();
         }
         finally
         {
@@ -215,6 +204,19 @@ public sealed class Engine : IDisposable
             _noCount = savedNoCount;
         }
     }
+
+    /// <summary>Runs a stored procedure (or sp_executesql); returns its return status and sets output values.</summary>
+    public int ExecuteProcedure(string name, List<ProcArg> args, Dictionary<string, object> outputs) => AbortTransactionOnError(() => ProcScope(() =>
+    {
+        if (!name.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
+            return CallStored(name, args, outputs);
+        foreach (var a in args.Skip(2))
+            _vars[a.Name] = new Variable { Value = a.Value };
+        ExecuteBatch(args[0].Value?.ToString() ?? "");
+        foreach (var a in args.Skip(2).Where(a => a.IsOutput))
+            outputs[a.Name] = _vars[a.Name].Value;
+        return 0;
+    }));
 
     private sealed record ProcParam(string Name, string Type, List<Token> Default, bool IsOutput);
     private sealed record ProcDef(string Name, List<ProcParam> Params, List<Stmt> Body);
@@ -612,21 +614,7 @@ public sealed class Engine : IDisposable
             return;
         }
         var outputs = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-        bool saved = _inProc, savedNoCount = _noCount;
-        _inProc = true;
-        int ret;
-        var savedVars = _vars;
-        _vars = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
-        try
-        {
-            ret = CallStored(name, args, outputs);
-        }
-        finally
-        {
-            _vars = savedVars;
-            _inProc = saved;
-            _noCount = savedNoCount;
-        }
+        int ret = ProcScope(() => CallStored(name, args, outputs));
         foreach (var (param, variable) in outVars)
             if (outputs.TryGetValue(param, out var value)) Var(variable).Value = value;
         if (retVar != null) Var(retVar).Value = (long)ret;

@@ -57,13 +57,20 @@ public sealed class SqlStandIn : IDisposable
     public string ConnectionString(string user, string password, string database = "dldb") =>
         $"Server=\"127.0.0.1,{Port}\";Database=\"{database}\";User Id=\"{user}\";Password=\"{password}\";Encrypt=True;";
 
+    private static readonly HashSet<int> Given = new();
+
+    /// <summary>A free port not given before in this test run.</summary>
     public static int FreePort()
     {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
+        while (true)
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            lock (Given)
+                if (Given.Add(port)) return port;
+        }
     }
 
     public void Dispose()
