@@ -218,9 +218,10 @@ WHERE NAME = @DATABASE", new SqlParameter("@DATABASE", SqlDbType.NVarChar, 128) 
         }
 
         /// <summary>
-        /// Runs one batch; in a transaction unless withoutTransaction (logins cannot be created in one).
+        /// Runs one batch, by default without a transaction, as SQL Server runs a batch on its own:
+        /// CREATE DATABASE may not run inside one (error 226).
         /// </summary>
-        public void ExecuteStoreCommand(string sql, bool withoutTransaction = false)
+        public void ExecuteStoreCommand(string sql, bool withoutTransaction = true)
         {
             using (var cn = Open())
             {

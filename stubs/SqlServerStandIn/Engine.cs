@@ -698,6 +698,7 @@ public sealed class Engine : IDisposable
                 return;
             case ("CREATE", "DATABASE"):
                 RequireSysadmin();
+                if (_tranCount > 0) throw new TSqlError(226, "CREATE DATABASE statement not allowed within multi-statement transaction.");
                 _server.CreateDatabase(t[2].Text);
                 return;
             case ("DROP", "DATABASE"):

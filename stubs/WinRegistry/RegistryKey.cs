@@ -68,6 +68,8 @@ public sealed class RegistryKey : IDisposable
         return exists ? new RegistryKey(_keys, RegistryView.Default, path) : null;
     }
 
+    public RegistryKey? OpenSubKey(string name, bool writable) => OpenSubKey(name);
+
     public object? GetValue(string? name)
     {
         return _keys.TryGetValue(_path, out var values) && values.TryGetValue(name ?? "@", out var value) ? value : null;

@@ -5,15 +5,6 @@ using Melvitia.Setup.Common;
 using Microsoft.Data.SqlClient;
 using Microsoft.Win32;
 
-namespace Melvitia.Setup
-{
-    // The one text CommonHelper reads, as the setup's resources hold it.
-    internal static class LocalStr
-    {
-        public const string FMT_NoavailableportfoundforX1 = "No available port found for {0}";
-    }
-}
-
 namespace Setup.Tests
 {
     public class CommonHelperTests

@@ -29,17 +29,17 @@ public sealed class SqlStandIn : IDisposable
     public static string SystemScript => Path.Combine(RepoRoot, "006_MelvitiaSetup", "SYSTEM", "dldb_mssql_script.sql");
 
     /// <param name="databases">name=script pairs, created when the stand-in starts.</param>
-    public SqlStandIn(params string[] databases) : this(FreePort(), databases) { }
+    public SqlStandIn(params string[] databases) : this(true, databases) { }
 
-    public SqlStandIn(int port, params string[] databases)
+    /// <param name="accounts">Whether writer and reader log in beside sa.</param>
+    public SqlStandIn(bool accounts, params string[] databases)
     {
-        Port = port;
+        Port = FreePort();
         var dll = Directory.GetFiles(Path.Combine(RepoRoot, "stubs", "SqlServerStandIn", "bin"), "SqlServerStandIn.dll", SearchOption.AllDirectories)
             .OrderByDescending(File.GetLastWriteTimeUtc).First();
         var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (var a in new[] { dll, "--port", port.ToString(), "--data", DataDir,
-            "--login", $"sa:{SaPassword}:sysadmin", "--login", $"writer:{WriterPassword}:dldb_reader,dldb_writer",
-            "--login", $"reader:{ReaderPassword}:dldb_reader" })
+        foreach (var a in new[] { dll, "--port", Port.ToString(), "--data", DataDir, "--login", $"sa:{SaPassword}:sysadmin" }
+            .Concat(accounts ? ["--login", $"writer:{WriterPassword}:dldb_reader,dldb_writer", "--login", $"reader:{ReaderPassword}:dldb_reader"] : []))
             psi.ArgumentList.Add(a);
         foreach (var db in databases)
         {

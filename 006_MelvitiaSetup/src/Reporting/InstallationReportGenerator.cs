@@ -2,8 +2,10 @@ namespace Melvitia.Setup.Reporting {
     using System;
     using System.Collections.Generic;
     using System.Globalization;
+    using System.IO;
     using Common;
     using PdfSharp.Drawing;
+    using PdfSharp.Fonts;
     using PdfSharp.Pdf;
     using Properties;
     using Rebranding;
@@ -15,6 +17,11 @@ namespace Melvitia.Setup.Reporting {
     /// </summary>
     internal sealed class InstallationReportGenerator {
         private const double Margin = 50;
+
+        static InstallationReportGenerator() {
+            // PDFsharp's Core build finds no font until told to take the fonts of Windows.
+            GlobalFontSettings.UseWindowsFontsUnderWindows = true;
+        }
 
         public void Generate(Parameters parameters, string file) {
             parameters.ReportGeneratedAt = DateTime.Now.ToString("G", CultureInfo.CurrentCulture);
@@ -66,6 +73,7 @@ namespace Melvitia.Setup.Reporting {
                     y += 16;
                 }
                 gfx?.Dispose();
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
                 document.Save(file);
             }
         }
