@@ -1,5 +1,5 @@
 // Part of the SQL Server STAND-IN (see Program.cs): runs T-SQL statements for one session.
-// Control flow (IF, WHILE, TRY/CATCH, RETURN, THROW, transactions, variables, procedures) is run
+// Control flow (IF, TRY/CATCH, RETURN, THROW, transactions, variables, procedures) is run
 // here; queries and expressions are translated and run by SQLite.
 using System.Globalization;
 using System.Text.Json;
@@ -38,7 +38,6 @@ public sealed class Engine : IDisposable
     private SqliteConnection _cn;
     private bool _noCount;
     private int _tranCount;
-    private long _rowCount;
     private TSqlError _caught;
     private bool _inProc;
 
@@ -78,7 +77,6 @@ public sealed class Engine : IDisposable
 
     private void RegisterFunctions()
     {
-        string Now(bool utc) => Values.FormatDateTime(utc ? DateTime.UtcNow : DateTime.Now);
         _cn.CreateFunction("serverproperty", (string p) => p.Equals("ProductVersion", StringComparison.OrdinalIgnoreCase) ? Server.ProductVersion : null);
         _cn.CreateFunction("has_dbaccess", (string db) => _server.Exists(db) ? (_server.HasAccess(db, _login) ? 1L : 0L) : (long?)null);
         _cn.CreateFunction("is_srvrolemember", (string role) => role.Equals("sysadmin", StringComparison.OrdinalIgnoreCase) && _login.Sysadmin ? 1L : 0L);
@@ -86,42 +84,22 @@ public sealed class Engine : IDisposable
         _cn.CreateFunction("is_rolemember", (string role, string member) =>
             Server.Scalar(_cn, "SELECT 1 FROM __role_members WHERE role = @r AND member = @m", ("@r", role), ("@m", member)) != null ? 1L : 0L);
         _cn.CreateFunction("xact_state", () => _tranCount > 0 ? 1L : 0L);
-        _cn.CreateFunction("error_number", () => (long?)_caught?.Number);
-        _cn.CreateFunction("error_message", () => _caught?.Message);
-        _cn.CreateFunction("error_severity", () => (long?)_caught?.Severity);
-        _cn.CreateFunction("getutcdate", () => Now(true), false);
-        _cn.CreateFunction("sysutcdatetime", () => Now(true), false);
-        _cn.CreateFunction("getdate", () => Now(false), false);
-        _cn.CreateFunction("sysdatetime", () => Now(false), false);
-        _cn.CreateFunction("newid", () => Guid.NewGuid().ToString("D"), false);
-        _cn.CreateFunction("db_name", () => Database);
-        _cn.CreateFunction("suser_sname", () => _login.Name);
+        _cn.CreateFunction("getutcdate", () => Values.FormatDateTime(DateTime.UtcNow), false);
         _cn.CreateFunction("datediff", (string part, object a, object b) =>
             a == null || b == null ? (long?)null : DateDiff(part, Values.ParseDateTime(a), Values.ParseDateTime(b)));
         _cn.CreateFunction("dateadd", (string part, long n, object d) => d == null ? null : Values.FormatDateTime(DateAdd(part, n, Values.ParseDateTime(d))));
-        _cn.CreateFunction("object_id", (string name) => ObjectId(name, null));
         _cn.CreateFunction("object_id", (string name, string type) => ObjectId(name, type));
     }
 
     private static long DateDiff(string part, DateTime a, DateTime b) => part switch
     {
-        "second" or "ss" or "s" => (long)Math.Floor((b - a).TotalSeconds) + (b.Millisecond < a.Millisecond && b > a ? 1 : 0),
-        "minute" or "mi" or "n" => (long)(new DateTime(b.Year, b.Month, b.Day, b.Hour, b.Minute, 0) - new DateTime(a.Year, a.Month, a.Day, a.Hour, a.Minute, 0)).TotalMinutes,
-        "hour" or "hh" => (long)(b.Date.AddHours(b.Hour) - a.Date.AddHours(a.Hour)).TotalHours,
-        "day" or "dd" or "d" => (long)(b.Date - a.Date).TotalDays,
-        "millisecond" or "ms" => (long)(b - a).TotalMilliseconds,
+        "second" => (long)Math.Floor((b - a).TotalSeconds) + (b.Millisecond < a.Millisecond && b > a ? 1 : 0),
         _ => throw new TSqlError(155, $"'{part}' is not a recognized datediff option.")
     };
 
     private static DateTime DateAdd(string part, long n, DateTime d) => part switch
     {
-        "second" or "ss" or "s" => d.AddSeconds(n),
-        "minute" or "mi" or "n" => d.AddMinutes(n),
-        "hour" or "hh" => d.AddHours(n),
-        "day" or "dd" or "d" => d.AddDays(n),
-        "month" or "mm" or "m" => d.AddMonths((int)n),
-        "year" or "yy" or "yyyy" => d.AddYears((int)n),
-        "millisecond" or "ms" => d.AddMilliseconds(n),
+        "minute" => d.AddMinutes(n),
         _ => throw new TSqlError(155, $"'{part}' is not a recognized dateadd option.")
     };
 
@@ -129,9 +107,9 @@ public sealed class Engine : IDisposable
     {
         var parts = name.Split('.').Select(p => p.Trim('[', ']')).ToArray();
         var obj = parts[^1];
-        if (type == null || type.Trim().Equals("P", StringComparison.OrdinalIgnoreCase))
+        if (type.Trim().Equals("P", StringComparison.OrdinalIgnoreCase))
             if (Server.Scalar(_cn, "SELECT rowid FROM __procs WHERE name = @n", ("@n", obj)) is long p) return 1_000_000 + p;
-        if (type == null || type.Trim().Equals("U", StringComparison.OrdinalIgnoreCase))
+        if (type.Trim().Equals("U", StringComparison.OrdinalIgnoreCase))
             if (Server.Scalar(_cn, "SELECT rowid FROM sqlite_master WHERE type = 'table' AND name = @n COLLATE NOCASE", ("@n", obj)) is long t) return t;
         return null;
     }
@@ -144,9 +122,9 @@ public sealed class Engine : IDisposable
         try
         {
             var tokens = TSqlParser.Tokenize(sql);
-            if (tokens.Count >= 2 && (tokens[0].Is("CREATE") || tokens[0].Is("ALTER")) && (tokens[1].Is("PROCEDURE") || tokens[1].Is("PROC")))
+            if (tokens.Count >= 2 && tokens[0].Is("CREATE") && tokens[1].Is("PROCEDURE"))
             {
-                StoreProcedure(tokens, sql, tokens[0].Is("ALTER"));
+                StoreProcedure(tokens, sql);
                 _sink.Done(null, false);
                 return 0;
             }
@@ -285,14 +263,13 @@ public sealed class Engine : IDisposable
         return (int)Values.ToLong(ret);
     }
 
-    private void StoreProcedure(List<Token> tokens, string sql, bool alter)
+    private void StoreProcedure(List<Token> tokens, string sql)
     {
         int i = 2;
         var name = TSqlParser.ReadName(tokens, ref i);
-        bool exists = Server.Scalar(_cn, "SELECT 1 FROM __procs WHERE name = @n", ("@n", name)) != null;
-        if (exists && !alter) throw new TSqlError(2714, $"There is already an object named '{name}' in the database.");
-        if (!exists && alter) throw new TSqlError(208, $"Invalid object name '{name}'.");
-        Server.Exec(_cn, "INSERT OR REPLACE INTO __procs (name, definition) VALUES (@n, @d)", ("@n", name), ("@d", sql));
+        if (Server.Scalar(_cn, "SELECT 1 FROM __procs WHERE name = @n", ("@n", name)) != null)
+            throw new TSqlError(2714, $"There is already an object named '{name}' in the database.");
+        Server.Exec(_cn, "INSERT INTO __procs (name, definition) VALUES (@n, @d)", ("@n", name), ("@d", sql));
     }
 
     // ---------------------------------------------------------------- statements
@@ -307,13 +284,6 @@ public sealed class Engine : IDisposable
             case IfStmt f:
                 if (EvalBool(f.Condition)) Exec(f.Then);
                 else if (f.Else != null) Exec(f.Else);
-                break;
-            case WhileStmt w:
-                for (int guard = 0; EvalBool(w.Condition); guard++)
-                {
-                    if (guard > 1_000_000) throw new TSqlError(50000, "Stand-in: WHILE loop did not end.");
-                    Exec(w.Body);
-                }
                 break;
             case TryCatchStmt tc:
                 try
@@ -356,13 +326,7 @@ public sealed class Engine : IDisposable
                 if (t[1].Kind == Tok.Var)
                 {
                     var v = Var(t[1].Text);
-                    var value = EvalScalar(t.GetRange(3, t.Count - 3));
-                    v.Value = t[2].Text switch
-                    {
-                        "+=" => Values.ToDouble(v.Value) + Values.ToDouble(value),
-                        "-=" => Values.ToDouble(v.Value) - Values.ToDouble(value),
-                        _ => Coerce(value, v.Type)
-                    };
+                    v.Value = Coerce(EvalScalar(t.GetRange(3, t.Count - 3)), v.Type);
                 }
                 else if (t[1].Is("NOCOUNT"))
                 {
@@ -389,9 +353,6 @@ public sealed class Engine : IDisposable
             case "UPDATE":
                 NonQuery(Translator.RewriteUpdateFrom(t));
                 return;
-            case "TRUNCATE":
-                NonQuery(new List<Token> { new(Tok.Word, "DELETE"), new(Tok.Word, "FROM") }.Concat(t.Skip(2)).ToList());
-                return;
             case "BEGIN":
                 // IMMEDIATE takes the write lock at once, so concurrent sessions queue here
                 // instead of failing on a stale snapshot later.
@@ -409,21 +370,7 @@ public sealed class Engine : IDisposable
             case "RETURN":
                 throw new ReturnSignal(t.Count > 1 ? EvalScalar(t.GetRange(1, t.Count - 1)) : 0L);
             case "THROW":
-                if (t.Count == 1) throw _caught ?? new TSqlError(10704, "To rethrow an error, a THROW statement must be used inside a CATCH block.");
-                var args = TSqlParser.SplitCommas(t.GetRange(1, t.Count - 1));
-                throw new TSqlError((int)Values.ToLong(EvalScalar(args[0])), EvalScalar(args[1])?.ToString(), 16);
-            case "RAISERROR":
-            {
-                var ra = TSqlParser.SplitCommas(t.GetRange(2, t.Count - 3));
-                var msg = EvalScalar(ra[0])?.ToString();
-                var severity = Values.ToLong(EvalScalar(ra[1]));
-                if (severity > 10) throw new TSqlError(50000, msg, (byte)severity);
-                _sink.Info(msg);
-                return;
-            }
-            case "PRINT":
-                _sink.Info(EvalScalar(t.GetRange(1, t.Count - 1))?.ToString());
-                return;
+                throw _caught ?? new TSqlError(10704, "To rethrow an error, a THROW statement must be used inside a CATCH block.");
             case "USE":
             {
                 var old = Database;
@@ -431,13 +378,7 @@ public sealed class Engine : IDisposable
                 _sink.DatabaseChanged(Database, old);
                 return;
             }
-            case "EXEC":
-            case "EXECUTE":
-                ExecStatement(t);
-                return;
             case "GRANT":
-            case "DENY":
-            case "REVOKE":
                 _sink.Done(null, _inProc);
                 return;
             case "CREATE":
@@ -479,8 +420,6 @@ public sealed class Engine : IDisposable
             object value = name.ToLowerInvariant() switch
             {
                 "@__databases" => JsonSerializer.Serialize(_server.DatabaseNames()),
-                "@__rowcount" => _rowCount,
-                "@__trancount" => (long)_tranCount,
                 _ => Var(name).Value
             };
             cmd.Parameters.AddWithValue(name, value ?? DBNull.Value);
@@ -503,8 +442,8 @@ public sealed class Engine : IDisposable
     private void NonQuery(List<Token> tokens)
     {
         using var cmd = Command(tokens);
-        _rowCount = cmd.ExecuteNonQuery();
-        _sink.Done(_noCount ? null : _rowCount, _inProc);
+        long count = cmd.ExecuteNonQuery();
+        _sink.Done(_noCount ? null : count, _inProc);
     }
 
     private void SelectAssign(List<Token> t)
@@ -520,10 +459,8 @@ public sealed class Engine : IDisposable
         query.AddRange(t.Skip(end));
         using var cmd = Command(query);
         using var r = cmd.ExecuteReader();
-        _rowCount = 0;
         while (r.Read())
         {
-            _rowCount++;
             for (int k = 0; k < items.Count; k++)
             {
                 var v = Var(items[k][0].Text);
@@ -549,7 +486,6 @@ public sealed class Engine : IDisposable
         var columns = new List<(string, TdsType)>();
         for (int k = 0; k < r.FieldCount; k++)
             columns.Add((r.GetName(k), ColumnType(declared[k], rows.Select(x => x[k]).Where(x => x != null).ToList())));
-        _rowCount = rows.Count;
         _sink.ResultSet(columns, rows);
         _sink.Done(_noCount ? null : rows.Count, _inProc, select: true);
     }
@@ -566,58 +502,15 @@ public sealed class Engine : IDisposable
             if (d.StartsWith("smallint")) return TdsType.Int(2);
             if (d.StartsWith("bigint")) return TdsType.Int(8);
             if (d.StartsWith("int")) return TdsType.Int(4);
-            if (d.StartsWith("float") || d.StartsWith("real") || d.StartsWith("decimal") || d.StartsWith("numeric") || d.StartsWith("money")) return TdsType.Float;
-            if (d.StartsWith("date") || d.StartsWith("smalldatetime")) return TdsType.DateTime2;
+            if (d.StartsWith("float")) return TdsType.Float;
+            if (d.StartsWith("date")) return TdsType.DateTime2;
             if (d.StartsWith("uniqueidentifier")) return TdsType.UniqueIdentifier;
-            if (d.Contains("binary") || d == "image") return TdsType.Binary;
         }
         if (values.Count == 0) return TdsType.Text;
         if (values.All(v => v is long)) return values.All(v => (long)v is >= int.MinValue and <= int.MaxValue) ? TdsType.Int(4) : TdsType.Int(8);
         if (values.All(v => v is long or double)) return TdsType.Float;
-        if (values.All(v => v is byte[])) return TdsType.Binary;
         if (values.All(v => v is string s && Values.LooksLikeDateTime(s))) return TdsType.DateTime2;
         return TdsType.Text;
-    }
-
-    private void ExecStatement(List<Token> t)
-    {
-        int i = 1;
-        string retVar = null;
-        if (t[1].Kind == Tok.Var && t[2].IsSym("="))
-        {
-            retVar = t[1].Text;
-            i = 3;
-        }
-        var name = TSqlParser.ReadName(t, ref i);
-        var args = new List<ProcArg>();
-        var outVars = new Dictionary<string, string>();
-        if (i < t.Count)
-        {
-            foreach (var part in TSqlParser.SplitCommas(t.GetRange(i, t.Count - i)))
-            {
-                bool output = part[^1].Is("OUTPUT") || part[^1].Is("OUT");
-                var expr = output ? part.GetRange(0, part.Count - 1) : part;
-                string argName = null;
-                if (expr.Count > 2 && expr[0].Kind == Tok.Var && expr[1].IsSym("="))
-                {
-                    argName = expr[0].Text;
-                    expr = expr.GetRange(2, expr.Count - 2);
-                }
-                if (output) outVars[argName ?? $"#{args.Count}"] = expr[0].Text;
-                args.Add(new ProcArg(argName, EvalScalar(expr), output, null));
-            }
-        }
-        if (name.Equals("sp_addrolemember", StringComparison.OrdinalIgnoreCase))
-        {
-            AddRoleMember(args[0].Value.ToString(), args[1].Value.ToString());
-            _sink.Done(null, _inProc);
-            return;
-        }
-        var outputs = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-        int ret = ProcScope(() => CallStored(name, args, outputs));
-        foreach (var (param, variable) in outVars)
-            if (outputs.TryGetValue(param, out var value)) Var(variable).Value = value;
-        if (retVar != null) Var(retVar).Value = (long)ret;
     }
 
     private void AddRoleMember(string role, string member)
@@ -636,8 +529,6 @@ public sealed class Engine : IDisposable
     {
         string what = t[1].Upper;
         string verb = t[0].Upper;
-        int i = 2;
-        if (verb == "CREATE" && (what is "UNIQUE" or "NONCLUSTERED" or "CLUSTERED")) what = "INDEX";
         switch (verb, what)
         {
             case ("CREATE", "TABLE"):
@@ -647,20 +538,13 @@ public sealed class Engine : IDisposable
                 Raw("DROP INDEX \"" + t[2].Text + "\"");
                 return;
             case ("CREATE", "INDEX"):
-            case ("DROP", "TABLE"):
-            case ("ALTER", "TABLE"):
-                Raw(Translator.Translate(t.Where(x => !x.Is("CLUSTERED") && !x.Is("NONCLUSTERED")).ToList()));
-                return;
-            case ("DROP", "PROCEDURE"):
-            case ("DROP", "PROC"):
-                Server.Exec(_cn, "DELETE FROM __procs WHERE name = @n", ("@n", TSqlParser.ReadName(t, ref i)));
+                Raw(Translator.Translate(t));
                 return;
             case ("CREATE", "ROLE"):
                 Server.Exec(_cn, "INSERT INTO __roles (name) VALUES (@n)", ("@n", t[2].Text));
                 return;
             case ("ALTER", "ROLE"):
-                if (t[3].Is("ADD")) AddRoleMember(t[2].Text, t[5].Text);
-                else Server.Exec(_cn, "DELETE FROM __role_members WHERE role = @r AND member = @m", ("@r", t[2].Text), ("@m", t[5].Text));
+                AddRoleMember(t[2].Text, t[5].Text);
                 return;
             case ("CREATE", "LOGIN"):
             {
@@ -671,19 +555,6 @@ public sealed class Engine : IDisposable
                 _server.SetLogin(t[2].Text, t[pwd + 2].Text, false);
                 return;
             }
-            case ("ALTER", "LOGIN"):
-            {
-                RequireSysadmin();
-                int pwd = t.FindIndex(x => x.Is("PASSWORD"));
-                var login = _server.FindLogin(t[2].Text) ?? throw new TSqlError(15151, $"Cannot alter the login '{t[2].Text}'.");
-                if (pwd > 0) _server.SetLogin(login.Name, t[pwd + 2].Text, login.Sysadmin);
-                return;
-            }
-            case ("DROP", "LOGIN"):
-                RequireSysadmin();
-                using (var master = _server.Open("master"))
-                    Server.Exec(master, "DELETE FROM __logins WHERE name = @n", ("@n", t[2].Text));
-                return;
             case ("CREATE", "USER"):
             {
                 int loginIdx = t.FindIndex(x => x.Is("LOGIN"));
@@ -693,18 +564,10 @@ public sealed class Engine : IDisposable
                 Server.Exec(_cn, "INSERT INTO __users (name, login) VALUES (@n, @l)", ("@n", t[2].Text), ("@l", loginName));
                 return;
             }
-            case ("DROP", "USER"):
-                Server.Exec(_cn, "DELETE FROM __users WHERE name = @n; DELETE FROM __role_members WHERE member = @n", ("@n", t[2].Text));
-                return;
             case ("CREATE", "DATABASE"):
                 RequireSysadmin();
                 if (_tranCount > 0) throw new TSqlError(226, "CREATE DATABASE statement not allowed within multi-statement transaction.");
                 _server.CreateDatabase(t[2].Text);
-                return;
-            case ("DROP", "DATABASE"):
-                RequireSysadmin();
-                SqliteConnection.ClearAllPools();
-                foreach (var f in new[] { "", "-wal", "-shm" }) File.Delete(_server.DbPath(t[2].Text) + f);
                 return;
         }
         throw new TSqlError(156, $"Incorrect syntax near '{t[1].Text}' (not supported by the SQL Server stand-in).", 15);

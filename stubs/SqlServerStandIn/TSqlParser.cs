@@ -18,7 +18,6 @@ public abstract record Stmt;
 public sealed record SimpleStmt(List<Token> Tokens) : Stmt;
 public sealed record BlockStmt(List<Stmt> Body) : Stmt;
 public sealed record IfStmt(List<Token> Condition, Stmt Then, Stmt Else) : Stmt;
-public sealed record WhileStmt(List<Token> Condition, Stmt Body) : Stmt;
 public sealed record TryCatchStmt(List<Stmt> Try, List<Stmt> Catch) : Stmt;
 
 public static class TSqlParser
@@ -117,8 +116,7 @@ public static class TSqlParser
     private static readonly HashSet<string> Starters = new(StringComparer.OrdinalIgnoreCase)
     {
         "SELECT", "INSERT", "UPDATE", "DELETE", "SET", "DECLARE", "IF", "ELSE", "BEGIN", "END", "COMMIT", "ROLLBACK", "RETURN",
-        "THROW", "USE", "CREATE", "ALTER", "DROP", "EXEC", "EXECUTE", "GRANT", "DENY", "REVOKE", "WHILE", "PRINT", "RAISERROR",
-        "BACKUP", "TRUNCATE", "MERGE"
+        "THROW", "USE", "CREATE", "ALTER", "DROP", "GRANT", "BACKUP"
     };
 
     public static List<Stmt> Parse(List<Token> tokens)
@@ -143,12 +141,11 @@ public static class TSqlParser
         SkipSemicolons(t, ref i);
         if (i >= t.Count) throw new TSqlError(102, "Incorrect syntax near the end of the batch.");
         var first = t[i];
-        if (first.Is("IF") || first.Is("WHILE"))
+        if (first.Is("IF"))
         {
             i++;
             var cond = Collect(t, ref i, condition: true);
             var then = ParseStatement(t, ref i);
-            if (first.Is("WHILE")) return new WhileStmt(cond, then);
             int save = i;
             SkipSemicolons(t, ref i);
             if (i < t.Count && t[i].Is("ELSE"))
@@ -162,7 +159,7 @@ public static class TSqlParser
         if (first.Is("BEGIN"))
         {
             var next = i + 1 < t.Count ? t[i + 1] : null;
-            if (next != null && (next.Is("TRAN") || next.Is("TRANSACTION") || next.Is("DISTRIBUTED")))
+            if (next != null && (next.Is("TRAN") || next.Is("TRANSACTION")))
                 return new SimpleStmt(Collect(t, ref i, condition: false));
             if (next != null && next.Is("TRY"))
             {
@@ -196,7 +193,7 @@ public static class TSqlParser
     }
 
     /// <summary>
-    /// Collects the tokens of one statement (or of an IF/WHILE condition) up to the next statement.
+    /// Collects the tokens of one statement (or of an IF condition) up to the next statement.
     /// </summary>
     private static List<Token> Collect(List<Token> t, ref int i, bool condition)
     {
@@ -217,12 +214,11 @@ public static class TSqlParser
             else if (depth == 0 && caseDepth == 0 && tok.Kind == Tok.Word && Starters.Contains(tok.Text))
             {
                 string w = tok.Upper;
-                string prev = list.Count > 0 ? list[^1].Upper : "";
                 bool part = false;
-                if (head is "GRANT" or "DENY" or "REVOKE")
-                    part = w is "SELECT" or "INSERT" or "UPDATE" or "DELETE" or "EXEC" or "EXECUTE" or "ALTER";
+                if (head == "GRANT")
+                    part = w is "SELECT" or "INSERT" or "UPDATE" or "DELETE";
                 else if (w == "SELECT")
-                    part = (head == "INSERT" && !seenSelect) || prev is "UNION" or "ALL" or "EXCEPT" or "INTERSECT";
+                    part = head == "INSERT" && !seenSelect;
                 else if (w == "SET")
                     part = head == "UPDATE" && !seenSet;
                 else if (head is "BEGIN" or "COMMIT" or "ROLLBACK")

@@ -166,7 +166,6 @@ public sealed class TdsType
     public static readonly TdsType Text = new() { Type = NVarChar, Length = 0xFFFF };
     public static readonly TdsType DateTime2 = new() { Type = DateTime2N, Scale = 7 };
     public static readonly TdsType UniqueIdentifier = new() { Type = Guid, Length = 16 };
-    public static readonly TdsType Binary = new() { Type = BigVarBinary, Length = 0xFFFF };
 
     private bool IsPlp => (Type == NVarChar || Type == BigVarChar || Type == BigVarBinary) && Length == 0xFFFF;
 

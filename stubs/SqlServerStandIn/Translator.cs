@@ -15,12 +15,12 @@ public static class Translator
 
     private static readonly Dictionary<string, string> Functions = new(StringComparer.OrdinalIgnoreCase)
     {
-        ["ISNULL"] = "IFNULL", ["LEN"] = "LENGTH", ["SCOPE_IDENTITY"] = "last_insert_rowid",
+        ["ISNULL"] = "IFNULL", ["SCOPE_IDENTITY"] = "last_insert_rowid",
     };
 
     private static readonly HashSet<string> DateParts = new(StringComparer.OrdinalIgnoreCase)
     {
-        "DATEDIFF", "DATEADD", "DATEPART"
+        "DATEDIFF", "DATEADD"
     };
 
     /// <summary>The SQLite text of T-SQL tokens; names the variables it uses.</summary>
@@ -55,9 +55,8 @@ public static class Translator
                     Append(sb, "'" + t.Text.Replace("'", "''") + "'");
                     continue;
                 case Tok.Var:
-                    string name = t.Upper switch { "@@ROWCOUNT" => "@__rowcount", "@@TRANCOUNT" => "@__trancount", "@@IDENTITY" => "last_insert_rowid()", _ => t.Text };
-                    if (name.StartsWith('@')) variables?.Add(name);
-                    Append(sb, name);
+                    variables?.Add(t.Text);
+                    Append(sb, t.Text);
                     continue;
                 case Tok.Sym:
                     if (t.Text == "(") depth++;
@@ -71,7 +70,7 @@ public static class Translator
                     continue;
             }
             // words
-            if (t.Is("TOP") && i > 0 && (tokens[i - 1].Is("SELECT") || tokens[i - 1].Is("DISTINCT")))
+            if (t.Is("TOP") && i > 0 && tokens[i - 1].Is("SELECT"))
             {
                 var limitTokens = new List<Token>();
                 if (tokens[i + 1].IsSym("("))
@@ -103,22 +102,11 @@ public static class Translator
                     while (!tokens[i].IsSym(")")) i++;
                 continue;
             }
-            if (t.Is("WITH") && i + 2 < tokens.Count && tokens[i + 1].IsSym("(") && tokens[i + 2].Is("NOLOCK"))
-            {
-                i += 3;
-                continue;
-            }
             if (DateParts.Contains(t.Text) && i + 2 < tokens.Count && tokens[i + 1].IsSym("(") && tokens[i + 2].Kind == Tok.Word)
             {
                 Append(sb, t.Text + "('" + tokens[i + 2].Text.ToLowerInvariant() + "'");
                 depth++;
                 i += 2;
-                continue;
-            }
-            if (t.Is("COLLATE") && i + 1 < tokens.Count)
-            {
-                Append(sb, "COLLATE NOCASE");
-                i++;
                 continue;
             }
             Append(sb, Functions.TryGetValue(t.Text, out var f) && i + 1 < tokens.Count && tokens[i + 1].IsSym("(") ? f : t.Text);
@@ -133,13 +121,7 @@ public static class Translator
         sb.Append(s);
     }
 
-    private static string SqliteType(string type) => type.ToLowerInvariant() switch
-    {
-        "bit" or "int" or "bigint" or "smallint" or "tinyint" => "INTEGER",
-        "float" or "real" or "decimal" or "numeric" or "money" => "REAL",
-        "varbinary" or "binary" => "BLOB",
-        _ => "TEXT"
-    };
+    private static string SqliteType(string type) => type.ToLowerInvariant() is "bit" or "int" ? "INTEGER" : "TEXT";
 
     /// <summary>
     /// CREATE TABLE: an IDENTITY column becomes SQLite's INTEGER PRIMARY KEY AUTOINCREMENT (and its
@@ -183,8 +165,7 @@ public static class Translator
                 }
                 if (IsText(seg[1])) outTokens.Add(new Token(Tok.Word, "COLLATE NOCASE"));
             }
-            for (; i < seg.Count; i++)
-                if (!seg[i].Is("CLUSTERED") && !seg[i].Is("NONCLUSTERED")) outTokens.Add(seg[i]);
+            outTokens.AddRange(seg.Skip(i));
             parts.Add(Translate(outTokens));
         }
         var head = Translate(tokens.GetRange(0, open));
@@ -192,7 +173,7 @@ public static class Translator
     }
 
     private static bool IsText(Token t) => t != null && t.Kind == Tok.Word
-        && t.Upper is "NVARCHAR" or "VARCHAR" or "NCHAR" or "CHAR" or "SYSNAME" or "NTEXT" or "TEXT";
+        && t.Upper is "NVARCHAR";
 
     /// <summary>
     /// UPDATE alias SET ... FROM a x JOIN b alias ON ... WHERE ... becomes SQLite's

@@ -10,11 +10,8 @@ namespace Microsoft.Win32;
 
 public enum RegistryHive
 {
-    ClassesRoot = unchecked((int)0x80000000),
     CurrentUser = unchecked((int)0x80000001),
     LocalMachine = unchecked((int)0x80000002),
-    Users = unchecked((int)0x80000003),
-    CurrentConfig = unchecked((int)0x80000005),
 }
 
 public enum RegistryView
@@ -30,11 +27,8 @@ public sealed class RegistryKey : IDisposable
 
     private static readonly Dictionary<RegistryHive, string> HiveNames = new()
     {
-        [RegistryHive.ClassesRoot] = "HKEY_CLASSES_ROOT",
         [RegistryHive.CurrentUser] = "HKEY_CURRENT_USER",
         [RegistryHive.LocalMachine] = "HKEY_LOCAL_MACHINE",
-        [RegistryHive.Users] = "HKEY_USERS",
-        [RegistryHive.CurrentConfig] = "HKEY_CURRENT_CONFIG",
     };
 
     // Full key path (without the hive) -> its values; names compare case-insensitively.

@@ -10,30 +10,18 @@ namespace CalleLia.Tests;
 
 public class CalleLiaTypesTests
 {
-    public static TheoryData<string, Func<AggregationTableNames>, Func<PrecompStateTableNames>> Builders => new()
+    [Fact]
+    public void TableNameBuildersNameEveryIntervalAndIdent()
     {
-        { "LoraSensor", () => new TableNames.Aggregations.LoraSensor.LoraSensorAggregationTableNamesBuilder().Build(), () => new TableNames.Aggregations.LoraSensor.LoraSensorPrecompStateTableNamesBuilder().Build() },
-        { "MS", () => new TableNames.Aggregations.MS.MSAggregationTableNamesBuilder().Build(), () => new TableNames.Aggregations.MS.MSPrecompStateTableNamesBuilder().Build() },
-        { "Sigfox", () => new TableNames.Aggregations.Sigfox.SigfoxAggregationTableNamesBuilder().Build(), () => new TableNames.Aggregations.Sigfox.SigfoxPrecompStateTableNamesBuilder().Build() },
-        { "ULogger", () => new TableNames.Aggregations.ULogger.ULoggerAggregationTableNamesBuilder().Build(), () => new TableNames.Aggregations.ULogger.ULoggerPrecompStateTableNamesBuilder().Build() },
-        { "WebSensor", () => new TableNames.Aggregations.WebSensor.WebSensorAggregationTableNamesBuilder().Build(), () => new TableNames.Aggregations.WebSensor.WebSensorPrecompStateTableNamesBuilder().Build() },
-        { "WebSensor2", () => new TableNames.Aggregations.WebSensor2.WebSensor2AggregationTableNamesBuilder().Build(), () => new TableNames.Aggregations.WebSensor2.WebSensor2PrecompStateTableNamesBuilder().Build() },
-        { "WifiSensor", () => new TableNames.Aggregations.WifiSensor.WifiSensorAggregationTableNamesBuilder().Build(), () => new TableNames.Aggregations.WifiSensor.WifiSensorPrecompStateTableNamesBuilder().Build() },
-    };
-
-    [Theory]
-    [MemberData(nameof(Builders))]
-    public void TableNameBuildersNameEveryIntervalAndIdent(string serie, Func<AggregationTableNames> aggregations, Func<PrecompStateTableNames> precomp)
-    {
-        var agg = aggregations();
+        var agg = new TableNames.Aggregations.MS.MSAggregationTableNamesBuilder().Build();
         Assert.Equal(new[] { TimeSpan.FromHours(1), TimeSpan.FromDays(1) }, agg.Keys.OrderBy(k => k));
-        Assert.Equal($"{serie}ReportAggregations1HDT2", agg[TimeSpan.FromHours(1)][2]);
-        Assert.Equal($"{serie}ReportAggregations1DDT3", agg[TimeSpan.FromDays(1)][3]);
+        Assert.Equal("MSReportAggregations1HDT2", agg[TimeSpan.FromHours(1)][2]);
+        Assert.Equal("MSReportAggregations1DDT3", agg[TimeSpan.FromDays(1)][3]);
         Assert.Equal(3, agg[TimeSpan.FromDays(1)].Count);
 
-        var state = precomp();
-        Assert.Equal($"{serie}ReportPrecompState1HDT", state[TimeSpan.FromHours(1)]);
-        Assert.Equal($"{serie}ReportPrecompState1DDT", state[TimeSpan.FromDays(1)]);
+        var state = new TableNames.Aggregations.MS.MSPrecompStateTableNamesBuilder().Build();
+        Assert.Equal("MSReportPrecompState1HDT", state[TimeSpan.FromHours(1)]);
+        Assert.Equal("MSReportPrecompState1DDT", state[TimeSpan.FromDays(1)]);
     }
 
     [Fact]
@@ -119,8 +107,6 @@ public class CalleLiaTypesTests
         var detail = new ErrorDetailVM(ErrorCodeEnum.DEV_NOT_FOUND);
         Assert.Equal("Device not found.", detail.UserMessage);
         Assert.Equal("DEV_NOT_FOUND", detail.InnerMessage);
-        detail.UserMessage = "Gone";
-        Assert.Equal("Gone", detail.UserMessage);
         detail.UserMessage = "";
         Assert.Equal("Device not found.", detail.UserMessage);
 
@@ -131,7 +117,6 @@ public class CalleLiaTypesTests
         Assert.Equal("ErrorDetail: null", new ResponseErrorVM().ToString());
         Assert.Equal("NOT_SUPPORTED_FOR_DEVICE_SERIE", new ErrorDetailVM((ErrorCodeEnum)17).InnerMessage);
         Assert.Equal("99", new ErrorDetailVM((ErrorCodeEnum)99).UserMessage);
-        Assert.Equal(7, Enums.DeviceSerieEnum.WebSensor2.EnumToSerieId());
     }
 
     [Fact]

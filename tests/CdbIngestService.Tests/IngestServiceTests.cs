@@ -66,10 +66,10 @@ public sealed class IngestServiceTests : IDisposable
     [Fact]
     public async Task StoresSoapSampleWithItsDeviceChannelsAndOnlineValues()
     {
-        Assert.Equal((HttpStatusCode.OK, "Data received."), await Post("/soap", Soap("InsertP8xxxData", 17912345, "P8610", T1)));
+        Assert.Equal((HttpStatusCode.OK, "Data received."), await Post("/soap", Soap("InsertP8xxxData", 17912345, "P8001", T1)));
         WaitForStored(1);
 
-        Assert.Equal("P8610", Scalar<string>("SELECT order_dev_name FROM dbo.Devices WHERE serial_number = 17912345"));
+        Assert.Equal("P8001", Scalar<string>("SELECT order_dev_name FROM dbo.Devices WHERE serial_number = 17912345"));
         Assert.Equal(21.5, Scalar<double>("SELECT s.value FROM dbo.Samples s JOIN dbo.VirtualChannels vc ON vc.id_virtual_channel = s.id_virtual_channel WHERE vc.is_online = 0"));
         Assert.True(Scalar<bool>("SELECT alarm_2 FROM dbo.OnlineValues"));
         Assert.Equal(1, Scalar<int>("SELECT COUNT(*) FROM dbo.VirtualChannels WHERE is_online = 1 AND bind_online_to_rec IS NOT NULL"));
@@ -84,10 +84,10 @@ public sealed class IngestServiceTests : IDisposable
     {
         var bodies = new[]
         {
-            Soap("InsertTxData", 1001, "T3510", T1), Soap("StoreTxSample", 1002, "H3531", T1), Soap("InsertTxxxxData", 1003, "T4511", T1),
-            Soap("InsertHxCO2Data", 1004, "H5524", CO2), Soap("StoreHxCO2Sample", 1005, "H5524", T1 + CO2), Soap("InsertTxxxxCO2Data", 1006, "T5541", CO2),
-            Soap("InsertP85xxData", 1007, "P8510", T1), Soap("InsertP8xxxData", 1008, "P8610", T1), Soap("InsertMSxData", 1009, "MS6", T1 + Bin),
-            Soap("InsertP2520Data", 1010, "P2520", T1), Soap("Insert3rdPtyDevData", 1011, "ACME", T1), Soap("InsertP8xxxBinInData", 1012, "P8652", T1 + Bin),
+            Soap("InsertTxData", 1001, "T0001", T1), Soap("StoreTxSample", 1002, "H0001", T1), Soap("InsertTxxxxData", 1003, "T0002", T1),
+            Soap("InsertHxCO2Data", 1004, "H0002", CO2), Soap("StoreHxCO2Sample", 1005, "H0002", T1 + CO2), Soap("InsertTxxxxCO2Data", 1006, "T0003", CO2),
+            Soap("InsertP85xxData", 1007, "P8501", T1), Soap("InsertP8xxxData", 1008, "P8001", T1), Soap("InsertMSxData", 1009, "MS1", T1 + Bin),
+            Soap("InsertP2520Data", 1010, "P2520", T1), Soap("Insert3rdPtyDevData", 1011, "ACME", T1), Soap("InsertP8xxxBinInData", 1012, "P8002", T1 + Bin),
         };
         foreach (var body in bodies)
             Assert.Equal(HttpStatusCode.OK, (await Post("/soap", body)).Item1);
@@ -155,7 +155,7 @@ public sealed class IngestServiceTests : IDisposable
     {
         _service.Dispose();
         _service = Start(SqlStandIn.FreePort(), env: new() { ["IngestService__RetryCountLimit"] = "1" });
-        Assert.Equal(HttpStatusCode.OK, (await Post("/soap", Soap("InsertP8xxxData", 17912345, "P8610", T1))).Item1);
+        Assert.Equal(HttpStatusCode.OK, (await Post("/soap", Soap("InsertP8xxxData", 17912345, "P8001", T1))).Item1);
 
         // Each attempt waits out the connect timeout; the diag page itself tries the database too.
         string diag = "";
@@ -168,7 +168,7 @@ public sealed class IngestServiceTests : IDisposable
     [Fact]
     public async Task DiagShowsVersionsDatabaseCountersPortsAndRequest()
     {
-        await Post("/soap", Soap("InsertP8xxxData", 17912345, "P8610", T1));
+        await Post("/soap", Soap("InsertP8xxxData", 17912345, "P8001", T1));
         WaitForStored(1);
         var diag = (await _http.GetStringAsync(Url("/diag"))).Replace("\r", "");
 

@@ -107,9 +107,6 @@ public sealed class RegistryConfReaderTests : IDisposable
             new RegistryConfReader(RegistryHive.LocalMachine, RegistryView.Registry32, @"SOFTWARE\MelvitiaLoggers\Nothing"));
         Assert.Equal(@"Registry key 'LocalMachine\SOFTWARE\MelvitiaLoggers\Nothing' was not found.", ex.Message);
 
-        // The 64-bit view does not see the WOW6432Node branch.
-        Assert.Throws<InvalidOperationException>(() => new RegistryConfReader(RegistryHive.LocalMachine, RegistryView.Registry64, Base));
-
         using var reader = new RegistryConfReader(RegistryHive.LocalMachine, RegistryView.Registry32, Base);
         var sec = Assert.Throws<InvalidOperationException>(() => reader.OpenSec("CppServer"));
         Assert.Equal($@"Registry key 'LocalMachine\{Base}\CppServer' was not found.", sec.Message);

@@ -36,7 +36,7 @@ public sealed class ServiceLoggerTests : IDisposable
     }
 
     [Fact]
-    public void WritesThroughNamedPipeAtOrAboveMinLevel()
+    public void FileSinkWritesAtOrAboveMinLevel()
     {
         using (var sp = Services(Config("Warning")))
         {

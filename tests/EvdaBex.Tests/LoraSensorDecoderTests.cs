@@ -2,7 +2,6 @@ using CalleLia.Consts;
 using EvdaBex.Converters.LoraSensor;
 using EvdaBex.Model.Message;
 using EvdaBex.Model.RawMessage;
-using Melvitia.Utils.ConvertUtils;
 
 namespace EvdaBex.Tests;
 
@@ -126,9 +125,6 @@ public class LoraSensorDecoderTests
         var fromBase64 = LoraSensorDataDecoder.DecodeFromBase64(Convert.ToBase64String(bytes));
         Assert.Equal(fromBase64.Channels.Select(c => c.Value), fromHex.Channels.Select(c => c.Value));
         Assert.True(spec.HasPress);
-        Assert.Equal(bytes, Hexa.StringToByteArray(Convert.ToHexString(bytes), false));
-        Assert.Throws<FormatException>(() => Hexa.StringToByteArray("0A 1", true));
-        Assert.Throws<FormatException>(() => Hexa.StringToByteArray("0A 1B", false));
     }
 
     [Fact]

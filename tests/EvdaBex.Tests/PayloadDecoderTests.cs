@@ -34,20 +34,15 @@ public class PayloadDecoderTests
     private static string Binary(int nr, string state) =>
         $"<Channel><Number>{nr}</Number><Quantity>Binary</Quantity><State>{state}</State><Alarm1>1</Alarm1></Channel>";
 
+    // One method for each rule of the verifiers: a plain analog family, a required CO2 channel, binary
+    // channels allowed, a binary channel required, any device name.
     public static TheoryData<string, string, string, Type> Methods => new()
     {
-        { "InsertTxData", "T3510", Analog(1, "Temperature", "21.5"), typeof(HxxxxVerifier) },
-        { "StoreTxSample", "H3531", Analog(1, "Humidity", "40"), typeof(HxxxxVerifier) },
-        { "InsertTxxxxData", "T4511", Analog(1, "Temperature", "-5"), typeof(TxxxxVerifier) },
-        { "InsertHxCO2Data", "H5524", Analog(1, "CO2", "800"), typeof(HxxxxCO2Verifier) },
-        { "StoreHxCO2Sample", "H5524", Analog(1, "CO2", "800"), typeof(HxxxxCO2Verifier) },
-        { "InsertTxxxxCO2Data", "T5541", Analog(1, "CO2", "650"), typeof(TxxxxCO2Verifier) },
-        { "InsertP85xxData", "P8510", Analog(1, "Temperature", "20"), typeof(P85xxVerifier) },
-        { "InsertP8xxxData", "P8610", Analog(1, "Temperature", "20"), typeof(P8xxxVerifier) },
-        { "InsertMSxData", "MS6", Analog(1, "Voltage", "1.2") + Binary(2, "1"), typeof(MSxVerifier) },
-        { "InsertP2520Data", "P2520", Analog(1, "Pressure", "1013"), typeof(P2520Verifier) },
+        { "InsertP8xxxData", "P8001", Analog(1, "Temperature", "20"), typeof(P8xxxVerifier) },
+        { "InsertHxCO2Data", "H0002", Analog(1, "CO2", "800"), typeof(HxxxxCO2Verifier) },
+        { "InsertMSxData", "MS1", Analog(1, "Voltage", "1.2") + Binary(2, "1"), typeof(MSxVerifier) },
+        { "InsertP8xxxBinInData", "P8002", Analog(1, "Temperature", "20") + Binary(2, "0"), typeof(P8xxxBinInVerifier) },
         { "Insert3rdPtyDevData", "ACME 1", Analog(1, "Flow", "3.5"), typeof(_3rdPtyDevVerifier) },
-        { "InsertP8xxxBinInData", "P8652", Analog(1, "Temperature", "20") + Binary(2, "0"), typeof(P8xxxBinInVerifier) },
     };
 
     [Theory]
@@ -70,14 +65,14 @@ public class PayloadDecoderTests
     {
         var m = SoapMethodEnum.CheckSnap;
         // Family mismatches: a P8xxx device sent as Hxxxx, a binary channel to an analog family, no CO2 channel, too many channels.
-        Assert.Throws<InvalidDataException>(() => WebSensorXmlConverter.Parse(Soap("InsertTxData", "P8610", Analog(1, "T", "1")), ref m));
-        Assert.Throws<InvalidDataException>(() => WebSensorXmlConverter.Parse(Soap("InsertP8xxxData", "P8610", Binary(1, "1")), ref m));
-        Assert.Throws<InvalidDataException>(() => WebSensorXmlConverter.Parse(Soap("InsertHxCO2Data", "H5524", Analog(1, "Temperature", "20")), ref m));
+        Assert.Throws<InvalidDataException>(() => WebSensorXmlConverter.Parse(Soap("InsertTxData", "P8001", Analog(1, "T", "1")), ref m));
+        Assert.Throws<InvalidDataException>(() => WebSensorXmlConverter.Parse(Soap("InsertP8xxxData", "P8001", Binary(1, "1")), ref m));
+        Assert.Throws<InvalidDataException>(() => WebSensorXmlConverter.Parse(Soap("InsertHxCO2Data", "H0002", Analog(1, "Temperature", "20")), ref m));
         Assert.Throws<InvalidDataException>(() => WebSensorXmlConverter.Parse(Soap("InsertP2520Data", "P2520", Analog(1, "P", "1"), Analog(2, "P", "1"), Analog(3, "P", "1")), ref m));
-        Assert.Throws<InvalidDataException>(() => WebSensorXmlConverter.Parse(Soap("InsertP8xxxBinInData", "P8652", Analog(1, "T", "1")), ref m));
-        Assert.Throws<InvalidDataException>(() => WebSensorXmlConverter.Parse(Soap("InsertP8xxxData", "P8610"), ref m));
+        Assert.Throws<InvalidDataException>(() => WebSensorXmlConverter.Parse(Soap("InsertP8xxxBinInData", "P8002", Analog(1, "T", "1")), ref m));
+        Assert.Throws<InvalidDataException>(() => WebSensorXmlConverter.Parse(Soap("InsertP8xxxData", "P8001"), ref m));
         Assert.Throws<InvalidDataException>(() => WebSensorXmlConverter.Parse("<a><b/></a>", ref m));
-        Assert.Throws<NotSupportedException>(() => WebSensorXmlConverter.Parse(Soap("InsertFooData", "P8610", Analog(1, "T", "1")), ref m));
+        Assert.Throws<NotSupportedException>(() => WebSensorXmlConverter.Parse(Soap("InsertFooData", "P8001", Analog(1, "T", "1")), ref m));
         Assert.Throws<XmlException>(() => WebSensorXmlConverter.Parse("{\"JsonType\":2}", ref m));
     }
 

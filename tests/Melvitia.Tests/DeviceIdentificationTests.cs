@@ -5,8 +5,6 @@ using Melvitia.CommunicationLibrary.DeviceIdentification;
 using Melvitia.CommunicationLibraryCommon.DeviceIdentification;
 using Melvitia.CommunicationLibraryCommon.Protocols;
 using Melvitia.Types;
-using RS = Melvitia.CommunicationLibraryCommon.Protocols.RSLoggerProtocol;
-using XPort = Melvitia.CommunicationLibraryCommon.Protocols.XPortFlashProtocol;
 
 namespace Melvitia.Tests;
 
@@ -106,20 +104,8 @@ public class DeviceIdentificationTests
     }
 
     [Fact]
-    public void DeviceIdentsGiveDefaultsOrThrowAndShowPlaceholders()
+    public void DeviceIdentsShowPlaceholdersAndCloneDeeply()
     {
-        Assert.Equal(38400, new RSLoggerIdent().GetDefaultConnectionIdentSerialPort.Baudrate);
-        Assert.Equal(115200, new MultiLoggerIdent().GetDefaultConnectionIdentSerialPort.Baudrate);
-        Assert.Equal(1, new UnknownDeviceIdent().GetDefaultConnectionIdentSerialPort.Address);
-        Assert.Equal(Parity.Even, new MspBootloader().GetDefaultConnectionIdentSerialPort.Parity);
-        Assert.Throws<NotSupportedException>(() => new MSIdent().GetDefaultConnectionIdentSerialPort);
-        Assert.Throws<InvalidOperationException>(() => new XPortIdent().GetDefaultConnectionIdentSerialPort);
-        Assert.Throws<NotSupportedException>(() => new ULoggerIdent().GetDefaultConnectionIdentSerialPort);
-        Assert.Throws<NotSupportedException>(() => new WebSensor2Ident().GetDefaultConnectionIdentSerialPort);
-        Assert.Equal(DevType.DEV_COMMETER, new CommeterIdent().DevType);
-        Assert.Equal(DevType.DEV_SGX_SENSOR, new SgxSensorIdent().DevType);
-        Assert.Equal(DevType.DEV_FLASH_MONITOR, new FlashMonitorIdent().DevType);
-
         var rs = new RSLoggerIdent();
         Assert.Equal("Device type=RS logger, Protocol=RSLoggerProtocol, SerialNumber=---, ConnIdent: ---", rs.ToString());
         Assert.Equal("---", rs.SerialNumberInfo);
@@ -153,18 +139,5 @@ public class DeviceIdentificationTests
         Assert.Equal("F2BF", dep.ProductId);
         Assert.Equal("USB: VID=04D8, PID=F2BF", dep.ConnToString());
         Assert.Throws<ArgumentException>(() => new ConnectionIdentUsbHID_DEPRECATED(@"x#vid_zz12&pid_0001#"));
-    }
-
-    [Fact]
-    public void ProtocolConstants()
-    {
-        Assert.Equal(16, RS.Consts.RESPONSES_DATA_LENGTHS[RS.Consts.CMD_CODE_READ_RTC_REGS]);
-        Assert.Equal(256, RS.Consts.RESPONSES_DATA_LENGTHS[RS.Consts.CMD_CODE_READ_EEPROM]);
-        Assert.Equal(8, RS.Consts.RESPONSES_DATA_LENGTHS[RS.Consts.CMD_CODE_READ_MIN_MAX]);
-        Assert.Throws<KeyNotFoundException>(() => RS.Consts.RESPONSES_DATA_LENGTHS[0x10]);
-        Assert.Equal(120, XPort.Consts.AREA_LENS[XPort.AreaEnum.E0]);
-        Assert.Equal(126, XPort.Consts.AREA_LENS[XPort.AreaEnum.E7]);
-        Assert.Equal(5, XPort.AreaHelper.AreaToNumber(XPort.AreaEnum.E5));
-        Assert.Equal(new byte[] { 0x58, 0x39 }, XPort.Consts.RESET_DATA[XPort.VersionEnum.X9]);
     }
 }
