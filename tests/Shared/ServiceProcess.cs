@@ -39,7 +39,16 @@ public sealed class ServiceProcess : IDisposable
 
     public string Output => string.Join("\n", _output);
 
-    public bool HasExited => _process.WaitForExit(TimeSpan.FromSeconds(20));
+    /// <summary>Waits for the exit and, once it came, for the last redirected lines.</summary>
+    public bool HasExited
+    {
+        get
+        {
+            if (!_process.WaitForExit(TimeSpan.FromSeconds(20))) return false;
+            _process.WaitForExit();
+            return true;
+        }
+    }
 
     public static void WaitFor(Func<bool> condition, string message, int seconds = 20)
     {
