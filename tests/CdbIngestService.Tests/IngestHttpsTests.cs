@@ -100,7 +100,8 @@ public sealed class IngestHttpsTests : IDisposable
     {
         _service.Dispose();
         _service = Start(validation: false);
-        Assert.Contains("CLI certificate validation is disabled.", _service.Output);
+        // The warning follows the start line.
+        ServiceProcess.WaitFor(() => _service.Output.Contains("CLI certificate validation is disabled."), "no warning at start");
         Assert.Equal(HttpStatusCode.OK, await Post($"https://127.0.0.1:{_portSsl}/ingest", WebSensor2Json));
         Assert.Equal(HttpStatusCode.OK, await Post($"https://127.0.0.1:{_portSsl}/soap", WebSensor2Json, _wifiClient));
     }
