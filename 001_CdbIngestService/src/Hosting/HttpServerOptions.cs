@@ -1,3 +1,5 @@
+using System.Text.Json.Serialization;
+
 namespace CdbIngestService.Hosting;
 
 /// <summary>
@@ -18,6 +20,7 @@ public class HttpServerOptions
     /// </summary>
     public string ServerCertificate { get; set; } = "certs/server.pfx";
 
+    [JsonIgnore]
     public string? ServerCertificatePassword { get; set; }
 
     /// <summary>

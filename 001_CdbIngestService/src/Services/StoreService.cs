@@ -1,5 +1,6 @@
 using System.Data;
 using System.Globalization;
+using System.Text.Json.Serialization;
 using CdbIngestService.Database;
 using DataProcCommon.Model.Message;
 using EvdaBex.Model.Message;
@@ -11,6 +12,7 @@ namespace CdbIngestService.Services;
 
 public sealed class StoreServiceOptions
 {
+    [JsonIgnore]
     public string DbConStr { get; set; } = string.Empty;
 }
 

@@ -193,7 +193,7 @@ public class IngestWorker : BackgroundService
                 _statistics.IncStoredSamples();
                 return;
             }
-            catch (Exception jsonEx)
+            catch (Exception jsonEx) when (jsonEx is not OperationCanceledException || !ct.IsCancellationRequested)
             {
                 // Obě metody selhaly
                 throw new AggregateException("Processing sample failed.",
