@@ -120,10 +120,10 @@ public sealed class IngestServiceTests : IDisposable
         Assert.Equal(HttpStatusCode.BadRequest, (await Post("/ingest", "neither xml nor json")).Item1);
         Assert.Equal(HttpStatusCode.BadRequest, (await Post("/ingest", "neither xml nor json")).Item1);
         Assert.Equal(HttpStatusCode.BadRequest, (await Post("/ingest", """{"JsonType":9}""")).Item1);
-        // The same failure is logged once inside the suppression window.
+        // The same failure is logged once inside the suppression window, one of another payload apart.
         ServiceProcess.WaitFor(() => _service.Output.Contains("Failed to decode dev serie"), "refusal not logged");
         Thread.Sleep(500);
-        Assert.Single(_service.Output.Split('\n'), l => l.Contains("Failed to decode dev serie"));
+        Assert.Equal(2, _service.Output.Split('\n').Count(l => l.Contains("Failed to decode dev serie")));
 
         var chunked = new HttpRequestMessage(HttpMethod.Post, Url("/ingest")) { Content = new StringContent("[]") };
         chunked.Headers.TransferEncodingChunked = true;

@@ -76,14 +76,16 @@ public sealed class ServiceLoggerTests : IDisposable
             var window = TimeSpan.FromMilliseconds(300);
             logger.LogErrorDeduplicated("db down", window, new Exception("timeout"));
             logger.LogErrorDeduplicated("db down", window, new Exception("timeout"));
-            // Another discriminator is another message.
+            // Another discriminator, description or exception type is another message.
             logger.LogErrorDeduplicated("db down", window, new Exception("timeout"), discriminator: 7);
+            logger.LogErrorDeduplicated("file lost", window, new Exception("timeout"));
+            logger.LogErrorDeduplicated("db down", window, new TimeoutException("timeout"));
             Thread.Sleep(400);
             logger.LogErrorDeduplicated("db down", window, new Exception("timeout"));
         }
 
         var text = File.ReadAllText(LogPath);
-        Assert.Equal(3, text.Split("| ERROR |").Length - 1);
+        Assert.Equal(5, text.Split("| ERROR |").Length - 1);
     }
 
     [Fact]

@@ -5,12 +5,13 @@ using System.Collections.Concurrent;
 namespace CdbService.Common.Logging;
 
 /// <summary>
-/// Suppresses repeats of the same exception message and discriminator within a caller-given window.
+/// Suppresses repeats of the same message, exception type, exception message and discriminator within
+/// a caller-given window.
 /// </summary>
 public sealed class DeduplicatedLogger<T> : IDeduplicatedLogger<T>
 {
 	private readonly ILogger<T> _logger;
-	private readonly ConcurrentDictionary<(string message, int discriminator), DateTime> _lastLoggedUtc = new();
+	private readonly ConcurrentDictionary<(string? message, Type exType, string exMessage, int discriminator), DateTime> _lastLoggedUtc = new();
 
 	public DeduplicatedLogger(ILogger<T> logger)
 	{
@@ -19,9 +20,9 @@ public sealed class DeduplicatedLogger<T> : IDeduplicatedLogger<T>
 
 	public void LogErrorDeduplicated(string message, TimeSpan suppressFor, Exception ex, int discriminator = 0)
 	{
-		// dedupe errors by error message and integer discriminator
+		// dedupe errors by message, exception type, error message and integer discriminator
 
-		if (!ShouldLog(suppressFor, ex, discriminator))
+		if (!ShouldLog(suppressFor, ex, discriminator, message))
 		{
 			return;
 		}
@@ -29,9 +30,9 @@ public sealed class DeduplicatedLogger<T> : IDeduplicatedLogger<T>
 		_logger.LogError(ex, "{Message}", message);
 	}
 
-    public bool ShouldLog(TimeSpan suppressFor, Exception ex, int discriminator = 0)
+    public bool ShouldLog(TimeSpan suppressFor, Exception ex, int discriminator = 0, string? message = null)
     {
-        // dedupe errors by error message and integer discriminator
+        // dedupe errors by message, exception type, error message and integer discriminator
         ArgumentNullException.ThrowIfNull(ex);
 
         // Exceptions with an empty message are never deduplicated, since they would all share one
@@ -48,7 +49,7 @@ public sealed class DeduplicatedLogger<T> : IDeduplicatedLogger<T>
         }
 
         var now = DateTime.UtcNow;
-        var key = (ex.Message, discriminator);
+        var key = (message, ex.GetType(), ex.Message, discriminator);
         // The stored time only moves forward once the window has elapsed. With a 5-minute window,
         // a repeat at 3 minutes keeps the old time and is suppressed, while one at 6 minutes is
         // logged and restarts the window.

@@ -83,6 +83,7 @@ namespace CdbService.Common.Logging
         /// An optional number to distinguish between identical exceptions raised in different contexts
         /// (e.g. a particular SQL server instance).
         /// </param>
-        public bool ShouldLog(TimeSpan suppressFor, Exception ex, int discriminator = 0);
+        /// <param name="message">Error description, as given to <c>LogErrorDeduplicated</c>.</param>
+        public bool ShouldLog(TimeSpan suppressFor, Exception ex, int discriminator = 0, string? message = null);
     }
 }
