@@ -5,7 +5,7 @@ using Melvitia.Setup.VM;
 using Microsoft.Win32;
 using TestSupport;
 
-// Both test classes set the registry file and this one the current folder: one at a time.
+// Both test classes set the registry file: one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Setup.Tests
@@ -15,11 +15,9 @@ namespace Setup.Tests
     {
         private readonly SqlStandIn _server = new(accounts: false);
         private readonly string _dir = Directory.CreateTempSubdirectory().FullName;
-        private readonly string _previousDir = Environment.CurrentDirectory;
 
         public void Dispose()
         {
-            Environment.CurrentDirectory = _previousDir;
             _server.Dispose();
             Directory.Delete(_dir, true);
         }
@@ -44,10 +42,9 @@ namespace Setup.Tests
         [Fact]
         public void CreatesMissingDatabaseAndAccountsThatLogIn()
         {
-            // The installer reads SYSTEM\dldb_mssql_script.sql beside it (a Windows path: one file
-            // name here) and the instance's default folders from the registry.
-            File.Copy(SqlStandIn.SystemScript, Path.Combine(_dir, @"SYSTEM\dldb_mssql_script.sql"));
-            Environment.CurrentDirectory = _dir;
+            // The installer reads SYSTEM\dldb_mssql_script.sql beside the program (a Windows path:
+            // one file name here) and the instance's default folders from the registry.
+            File.Copy(SqlStandIn.SystemScript, Path.Combine(AppContext.BaseDirectory, @"SYSTEM\dldb_mssql_script.sql"), true);
             var reg = Path.Combine(_dir, "instance.reg");
             File.WriteAllText(reg, """
                 Windows Registry Editor Version 5.00
@@ -79,6 +76,12 @@ namespace Setup.Tests
                 Assert.Equal(rights, new Cdb(Connection(name, name + "'Pwd1", Consts.DATABASE)).CheckServiceability());
             }
             Assert.False(new Cdb(parameters.ConnParsSa).ExistsUserAsWriter("reader_extra"));
+
+            // The wizard's check then finds the database current and the wizard may go on.
+            var result = new DatabaseCheckResult();
+            new DatabaseInspector().Check(parameters, new InitialParameters(), new DatabaseCredentials(), result);
+            Assert.True(result.IsDbCreatedUpgraded);
+            Assert.False(result.DbExistsButProblemAndCanNotContinueWizard);
         }
     }
 }

@@ -7,8 +7,8 @@ namespace Melvitia.Setup.Installation
     sealed class DatabaseCheckResult
     {
         /// <summary>
-        /// True when the database exists but is unusable. Only a missing, older or empty database
-        /// clears it.
+        /// True when the database exists but is unusable. Only a missing, older, empty or current
+        /// database clears it.
         /// </summary>
         public bool DbExistsButProblemAndCanNotContinueWizard
         {

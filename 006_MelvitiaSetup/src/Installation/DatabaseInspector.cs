@@ -96,6 +96,7 @@ namespace Melvitia.Setup.Installation
                             result.DbExistsButProblemAndCanNotContinueWizard = false;
                             break;
                         case CheckMelvitiaDatabaseResultEnum.Ok:
+                            result.DbExistsButProblemAndCanNotContinueWizard = false;
                             result.IsDbCreatedUpgraded = true;
                             result.DbCreatedUpgradedText = LocalStr.Databaseexists;
                             parameters.MelvitiaDatabaseFound = true;

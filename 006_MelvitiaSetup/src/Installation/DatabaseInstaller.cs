@@ -131,7 +131,7 @@ namespace Melvitia.Setup.Installation
         private static void InitializeDatabase(Parameters parameters, IDatabaseInstallationInteraction interaction)
         {
             // Encoding.Default means the script is read in the system ANSI code page.
-            string[] scriptLines = File.ReadAllLines(Path.Combine(@"", @"SYSTEM\dldb_mssql_script.sql"), Encoding.Default);
+            string[] scriptLines = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"SYSTEM\dldb_mssql_script.sql"), Encoding.Default);
 
             Cdb cdb = new Cdb(parameters.ConnParsSa);
 
@@ -272,7 +272,7 @@ namespace Melvitia.Setup.Installation
                         }
                     };
 
-                    using (FileStream stream = new FileStream(Path.Combine(@"", @"SYSTEM\dldb_mssql_alter_script.sql"), FileMode.Open))
+                    using (FileStream stream = new FileStream(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"SYSTEM\dldb_mssql_alter_script.sql"), FileMode.Open))
                     {
                         Cdb.UpgradeDB(context, stream, report);
                     }

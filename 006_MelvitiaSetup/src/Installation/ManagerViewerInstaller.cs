@@ -21,9 +21,7 @@ namespace Melvitia.Setup.Installation
             ProcessStartInfo lPsi = new ProcessStartInfo();
             lPsi.CreateNoWindow = true;
             lPsi.UseShellExecute = false;
-            // Combining with an empty string leaves a relative path, so it resolves against the
-            // current working directory.
-            lPsi.FileName = Path.Combine(@"", @"SYSTEM\MelvitiaDatabase.exe");
+            lPsi.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"SYSTEM\MelvitiaDatabase.exe");
             lPsi.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
             lPsi.Arguments = "/silent /components=\"installmanager,installviewer\" /tasks=\"desktopicon\" /nocancel /norestart /lang=\"en\"";
 

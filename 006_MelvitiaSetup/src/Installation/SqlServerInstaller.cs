@@ -24,10 +24,10 @@ namespace Melvitia.Setup.Installation
             {
                 CreateNoWindow = true,
                 UseShellExecute = false,
-                FileName = Path.Combine(@"", @"SQLEXPR2022x64_ExpressAdv_ENU\SETUP.exe"),
+                FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"SQLEXPR2022x64_ExpressAdv_ENU\SETUP.exe"),
                 WindowStyle = ProcessWindowStyle.Hidden,
 
-                Arguments = "/ConfigurationFile=" + QuoteArgument(Path.Combine(@"", @"SQLEXPR2022x64_ExpressAdv_ENU\ConfigurationFile.ini"))
+                Arguments = "/ConfigurationFile=" + QuoteArgument(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"SQLEXPR2022x64_ExpressAdv_ENU\ConfigurationFile.ini"))
                     + " /SAPWD=" + QuoteArgument(saPassword),
 
                 RedirectStandardOutput = true,
