@@ -12,6 +12,8 @@ using CdbService.Common.Hosting;
 using CdbService.Common.Middleware;
 using DataProcCommon.Model.Message;
 using EvdaBex.Converters.WebSensor2;
+using Microsoft.AspNetCore.Server.Kestrel.Core;
+using Microsoft.Extensions.Options;
 using WebSensorParser.Verifiers;
 
 namespace CdbIngestService;
@@ -25,12 +27,12 @@ public class Program
         Environment.SetEnvironmentVariable("ASPNETCORE_URLS", null);
 
         // Command-line args are not passed to the builder, so they cannot override configuration.
-        var builder = Microsoft.AspNetCore.Builder.WebApplication.CreateBuilder(
-            new Microsoft.AspNetCore.Builder.WebApplicationOptions
+        var builder = WebApplication.CreateBuilder(
+            new WebApplicationOptions
             {
                 ContentRootPath = AppContext.BaseDirectory,
                 Args = Array.Empty<string>(),
-                EnvironmentName = Microsoft.Extensions.Hosting.Environments.Development,
+                EnvironmentName = Environments.Development,
             });
 
         builder.Services.AddWindowsService(options =>
@@ -50,9 +52,7 @@ public class Program
             builder.Services.Configure<KestrelWorkaroundsOptions>(builder.Configuration.GetSection("KestrelWorkarounds"));
 
             builder.Services.AddSingleton<CertsContainer>();
-            builder.Services.AddSingleton<Microsoft.Extensions.Options.IConfigureOptions<
-                Microsoft.AspNetCore.Server.Kestrel.Core.KestrelServerOptions>,
-                ConfigureKestrelOptions>();
+            builder.Services.AddSingleton<IConfigureOptions<KestrelServerOptions>, ConfigureKestrelOptions>();
             builder.Services.AddTransient<CliCertContextMiddleware>();
 
             builder.WebHost.UseKestrel();

@@ -10,7 +10,6 @@ public class DeviceSoapXmlParser
 
     static DeviceSoapXmlParser()
     {
-        // codepage 0 + fallback ISO-8859-1.
         Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
         // Codepage 0 gives the system default ANSI page; a multibyte default, or none (systems
         // without an ANSI page), is replaced with ISO-8859-1 (28591) so that every byte maps to
@@ -22,20 +21,18 @@ public class DeviceSoapXmlParser
 
     public static (object result, SoapMethodEnum soapMethod) Parse(byte[] payload)
     {
-        var encoding = _encoding;
         // Decodes the whole payload with the fixed encoding; any XML encoding declaration is not
         // consulted.
-        var xml = encoding.GetString(payload);
+        var xml = _encoding.GetString(payload);
 
         return Parse(xml);
     }
 
     public static (object result, SoapMethodEnum soapMethod) Parse(string xml)
     {
-        object parsed;
         // Initial value passed by ref; the converter may overwrite it with the detected method.
         var soapMethod = SoapMethodEnum.CheckSnap;
-        parsed = WebSensorXmlConverter.Parse(xml, ref soapMethod);
+        var parsed = WebSensorXmlConverter.Parse(xml, ref soapMethod);
 
         return (parsed, soapMethod);
     }

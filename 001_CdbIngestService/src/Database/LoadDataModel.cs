@@ -2,7 +2,7 @@ using WebSensorParserNetStd.SoapModel;
 
 namespace CdbIngestService.Database;
 
-#region Item_s
+#region Enums
 
 /// <summary>
 /// Тип данных источника потока данных

@@ -107,7 +107,7 @@ public class DiagHandler
             Title = "Datalogger database SOAP Server - Diagnostic",
             ServiceVersion = AssemblyHelper.GetCurrentExeVersion(),
             DatabaseVersion = dbVer,
-            SupportedDatabaseVersions = new CdbIngestService.Infrastructure.CdbIngestServiceDbVersionManager().SupportedVersions,
+            SupportedDatabaseVersions = new CdbIngestServiceDbVersionManager().SupportedVersions,
             ScriptGenerationTime = DateTime.Now,
             ProcessingThreadCount = ingestServiceOptions.DegreeOfParallelism,
             RetryCountLimit = ingestServiceOptions.RetryCountLimit,
@@ -140,7 +140,7 @@ public class DiagHandler
         Silently(() => model.ActualRequest_LocalIpAddress = localIp?.ToString());
         Silently(() => model.ActualRequest_RemoteIpAddress = DiagnosticPage.NormalizeIpAddress(ctx.Connection.RemoteIpAddress)?.ToString());
         Silently(() => model.ActualRequest_NetworkInterfaceName = DiagnosticPage.GetNetworkInterfaceName(localIp));
-        Silently(() => model.ActualRequest_Url = Microsoft.AspNetCore.Http.Extensions.UriHelper.GetEncodedUrl(ctx.Request));
+        Silently(() => model.ActualRequest_Url = ctx.Request.GetEncodedUrl());
 
         return model;
     }

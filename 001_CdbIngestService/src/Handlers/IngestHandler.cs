@@ -41,14 +41,14 @@ public class IngestHandler
         IOptions<IngestServiceOptions> ingestServiceOptions,
         IOptions<HttpServerOptions> httpServerOptions,
         ILogger<IngestHandler> logger,
-        CdbService.Common.Logging.IDeduplicatedLogger<CdbIngestService.Workers.IngestWorker> deduplicatedLogger)
+        IDeduplicatedLogger<IngestWorker> deduplicatedLogger)
     {
         if (ctx.Request.ContentLength == null)
         {
             ctx.Response.StatusCode = StatusCodes.Status411LengthRequired;
             return;
         }
-        var cl = ctx.Request.ContentLength!.Value;
+        var cl = ctx.Request.ContentLength.Value;
         var maxBodySize = ctx.Features.Get<IHttpMaxRequestBodySizeFeature>()?.MaxRequestBodySize;
         var allowedBodySize = Math.Min(maxBodySize ?? Array.MaxLength, Array.MaxLength);
         if (cl < 0 || cl > allowedBodySize)
@@ -179,16 +179,16 @@ public class IngestHandler
         try
         {
             // try it as json
-            string? payloadS = Encoding.UTF8.GetString(payload);
-            bool jsonEnumerable = StringHelper.StartsWithCharIgnoringLeadingWhitespaceWithinN(payloadS, 10, '[');
+            var payloadStr = Encoding.UTF8.GetString(payload);
+            bool jsonEnumerable = StringHelper.StartsWithCharIgnoringLeadingWhitespaceWithinN(payloadStr, 10, '[');
             if (jsonEnumerable)
             {
-                var uloggerSamples = new DataProcCommon.Converters.ULogger.ULoggerDataSampleJsonDecoder().Parse(payloadS);
+                _ = new ULoggerDataSampleJsonDecoder().Parse(payloadStr);
                 return (true, CertsContainer.SslDevSerie.ULogger);
             }
             else
             {
-                var jsonType = LikeWifiSensJsonDecoderHelper.ParseType(payloadS, out _);
+                var jsonType = LikeWifiSensJsonDecoderHelper.ParseType(payloadStr, out _);
                 switch (jsonType)
                 {
                     case 2:
@@ -196,7 +196,7 @@ public class IngestHandler
                     case 5:
                         return (true, CertsContainer.SslDevSerie.WebSensor2);
                     default:
-                        throw new InvalidDataException($"Wifi like payload arrived, but unknown json type ({jsonType}): {payloadS}");
+                        throw new InvalidDataException($"Wifi like payload arrived, but unknown json type ({jsonType}): {payloadStr}");
                 }
             }
         }

@@ -19,6 +19,6 @@ public class TestHandler
         logger.LogDebug("Test of log record \"debug\"");
         logger.LogTrace("Test of log record \"trace\"");
 
-       await ctx.Response.WriteAsJsonAsync(new { storeServiceOptions = storeServiceOptions.Value, httpServerOptions = httpServerOptions.Value });
+        await ctx.Response.WriteAsJsonAsync(new { storeServiceOptions = storeServiceOptions.Value, httpServerOptions = httpServerOptions.Value });
     }
 }

@@ -8,12 +8,12 @@ public sealed class IngestServiceLifetimeHooks : ServiceLifetimeHooks
 {
     private readonly Statistics _statistics;
     private readonly HttpServerOptions _httpServerOptions;
-    private readonly Microsoft.Extensions.Logging.ILogger<IngestServiceLifetimeHooks> _logger;
+    private readonly ILogger<IngestServiceLifetimeHooks> _logger;
 
     public IngestServiceLifetimeHooks(
         Statistics statistics,
         IOptions<HttpServerOptions> httpServerOptions,
-        Microsoft.Extensions.Logging.ILogger<IngestServiceLifetimeHooks> logger)
+        ILogger<IngestServiceLifetimeHooks> logger)
         : base(logger)
     {
         _statistics = statistics;

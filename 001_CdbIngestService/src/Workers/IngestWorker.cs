@@ -161,8 +161,8 @@ public class IngestWorker : BackgroundService
                 {
                     // The returned type number picks the decoder: 2 is a WiFi sensor, 5 is
                     // WebSensor2, and any other value is rejected as invalid data.
-                    var verFromJson = LikeWifiSensJsonDecoderHelper.ParseType(payloadStr, out JObject jObject);
-                    switch (verFromJson)
+                    var jsonType = LikeWifiSensJsonDecoderHelper.ParseType(payloadStr, out JObject jObject);
+                    switch (jsonType)
                     {
                         case 2:
                             var wifiSensorMsg = WifiSensorJsonDecoder.Parse(jObject);
@@ -186,7 +186,7 @@ public class IngestWorker : BackgroundService
                                 ct);
                             break;
                         default:
-                            throw new InvalidDataException($"Wifi like payload arrived, but unknown json type ({verFromJson}): {payloadStr}");
+                            throw new InvalidDataException($"Wifi like payload arrived, but unknown json type ({jsonType}): {payloadStr}");
                     }
                 }
 
