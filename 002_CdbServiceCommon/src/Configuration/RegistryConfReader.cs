@@ -9,10 +9,10 @@ namespace CdbService.Common.Configuration;
 [SupportedOSPlatform("windows")]
 public class RegistryConfReader : IDisposable
 {
-    private readonly Microsoft.Win32.RegistryHive hive;
+    private readonly RegistryHive hive;
     private readonly RegistryKey baseKey;
     private readonly string basePath;
-    public RegistryConfReader(Microsoft.Win32.RegistryHive hive, RegistryView view, string basePath)
+    public RegistryConfReader(RegistryHive hive, RegistryView view, string basePath)
     {
         this.hive = hive;
         this.basePath = basePath;

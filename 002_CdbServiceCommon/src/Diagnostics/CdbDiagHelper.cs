@@ -221,7 +221,7 @@ WHERE NAME = @DATABASE";
 					// A result of 0 from the procedure is checked again against the keyVersion
 					// table; failing to read it marks the database as corrupted.
 					if (versionCheckResult == 0) {
-						if (!TryGetVersion(connectionString, out var dbMajor, out var dbMinor, out var _)) {
+						if (!TryGetVersion(connectionString, out var dbMajor, out var dbMinor, out _)) {
 							succeeded = false;
 						} else {
 							versionCheckResult = CompareDbVersions(major, minor, dbMajor, dbMinor);

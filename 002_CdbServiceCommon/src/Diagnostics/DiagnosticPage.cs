@@ -57,27 +57,23 @@ public static class DiagnosticPage
                     if (addr.AddressFamily != AddressFamily.InterNetwork)
                         continue;
 
-                    string ip = addr.ToString();
-
                     bool isLoopback = isLoopbackByNicType || IPAddress.IsLoopback(addr);
 
                     result.Add(new NetInterfaceInfo
                     {
                         Name = nic.Name,
                         Description = nic.Description,
-                        IP = ip,
+                        IP = addr.ToString(),
                         IsInterfaceUp = isUp,
                         IsLoopback = isLoopback
                     });
                 }
             }
 
-            var ordered = result
+            error = string.Empty;
+            return result
                 .OrderBy(i => i.IP, StringComparer.OrdinalIgnoreCase)
                 .ToList();
-
-            error = string.Empty;
-            return ordered;
         }
         catch (Exception ex)
         {

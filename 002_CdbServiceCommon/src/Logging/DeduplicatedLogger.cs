@@ -37,7 +37,7 @@ public sealed class DeduplicatedLogger<T> : IDeduplicatedLogger<T>
 
         // Exceptions with an empty message are never deduplicated, since they would all share one
         // key.
-        if ((string.IsNullOrEmpty(ex.Message)))
+        if (string.IsNullOrEmpty(ex.Message))
         {
             return true;
         }

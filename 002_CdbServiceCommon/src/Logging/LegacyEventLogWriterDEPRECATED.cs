@@ -13,18 +13,19 @@ public sealed class LegacyEventLogWriterDEPRECATED : ILegacyEventLogWriterDEPREC
 
 	public void WriteInformation(string value)
 	{
-		// The single-string overloads always use event id 256 and category 1.
-		Write(256, 1, EventLogEntryType.Information, value);
+		// The single-string overloads always use the generic message event id and the SOAP server
+		// category.
+		Write(LegacyEventIds.GenericMessage, LegacyEventIds.DldbSoapServerCategory, EventLogEntryType.Information, value);
 	}
 
 	public void WriteWarning(string value)
 	{
-		Write(256, 1, EventLogEntryType.Warning, value);
+		Write(LegacyEventIds.GenericMessage, LegacyEventIds.DldbSoapServerCategory, EventLogEntryType.Warning, value);
 	}
 
 	public void WriteError(string value)
 	{
-		Write(256, 1, EventLogEntryType.Error, value);
+		Write(LegacyEventIds.GenericMessage, LegacyEventIds.DldbSoapServerCategory, EventLogEntryType.Error, value);
 	}
 
 	public void WriteInformation(int eventId, short categoryId, params string[] values)

@@ -71,7 +71,6 @@ public sealed class ServiceLogger : ILogger, IDisposable
 					Sink = sink,
 				};
 
-				list ??= [];
 				list.Add(pipe);
 			}
 		}

@@ -28,7 +28,6 @@ namespace CdbService.Common.Logging.ServiceLogger.Sinks
 					_initialized = false;
 					_fixedPath = string.Empty;
 				}
-				return;
 			});
 		}
 
