@@ -2,7 +2,7 @@ using System.ComponentModel.DataAnnotations;
 
 namespace CdbWebViewer.Configuration;
 
-sealed public class FrontendConfigOptions
+public sealed class FrontendConfigOptions
 {
     public const string SectionName = "FrontendConfig";
 

@@ -2,7 +2,7 @@ using System.IO;
 
 namespace CdbWebViewer.Configuration;
 
-sealed public class FrontendHostingOptions
+public sealed class FrontendHostingOptions
 {
     public const string SectionName = "FrontendHosting";
 

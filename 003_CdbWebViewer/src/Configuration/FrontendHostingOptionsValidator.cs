@@ -9,7 +9,7 @@ namespace CdbWebViewer.Configuration;
 /// Checks that the static file folder resolves to an existing directory before the host starts
 /// serving.
 /// </summary>
-sealed internal class FrontendHostingOptionsValidator(IHostEnvironment environment) : IValidateOptions<FrontendHostingOptions>
+internal sealed class FrontendHostingOptionsValidator(IHostEnvironment environment) : IValidateOptions<FrontendHostingOptions>
 {
     public ValidateOptionsResult Validate(string? name, FrontendHostingOptions options)
     {

@@ -3,7 +3,7 @@ using Microsoft.Extensions.Configuration;
 
 namespace CdbWebViewer.Configuration;
 
-sealed public class HttpEndpointOptions
+public sealed class HttpEndpointOptions
 {
     /// <summary>
     /// The nested key reads Url from the Http endpoint entry that Kestrel itself uses.

@@ -3,6 +3,6 @@ using Microsoft.Extensions.Options;
 namespace CdbWebViewer.Configuration;
 
 [OptionsValidator]
-sealed internal partial class HttpEndpointOptionsValidator : IValidateOptions<HttpEndpointOptions>
+internal sealed partial class HttpEndpointOptionsValidator : IValidateOptions<HttpEndpointOptions>
 {
 }

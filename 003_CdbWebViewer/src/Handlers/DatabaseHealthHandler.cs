@@ -9,7 +9,7 @@ public static class DatabaseHealthHandler
         ISqlConnectionFactory sqlConnectionFactory,
         CancellationToken cancellationToken)
     {
-        await using Microsoft.Data.SqlClient.SqlConnection connection = sqlConnectionFactory.Create();
+        await using var connection = sqlConnectionFactory.Create();
 
         // The query only proves that a round trip works; the value is ignored. A failure surfaces
         // as an exception and is handled by the exception handler.

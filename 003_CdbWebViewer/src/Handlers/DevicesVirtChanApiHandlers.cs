@@ -1,4 +1,5 @@
 using CdbWebViewer.Services;
+using System.Text;
 using Dapper;
 using Microsoft.AspNetCore.Http.HttpResults;
 
@@ -8,7 +9,7 @@ namespace CdbWebViewer.Handlers;
 public class DevicesVirtChanTreeHandler
 {
     /// <summary>Handles tree endpoint.</summary>
-    public static async Task<Microsoft.AspNetCore.Http.IResult> HandleAsync(
+    public static async Task<IResult> HandleAsync(
         ILogger<DevicesVirtChanTreeHandler> logger,
         ISqlConnectionFactory sqlConnectionFactory
         )
@@ -169,7 +170,7 @@ public sealed class ChannelNode
 public class DevicesVirtChanTreeTextDemoHandler
 {
     /// <summary>Handles development text preview endpoint.</summary>
-    public static async Task<Microsoft.AspNetCore.Http.IResult> HandleAsync(
+    public static async Task<IResult> HandleAsync(
         ILogger<DevicesVirtChanTreeTextDemoHandler> logger,
         ILogger<DevicesVirtChanTreeHandler> treeLogger,
         ISqlConnectionFactory sqlConnectionFactory
@@ -180,7 +181,7 @@ public class DevicesVirtChanTreeTextDemoHandler
         // Reuses the JSON endpoint's tree so the preview shows exactly the grouping and merging
         // the frontend receives.
         var tree = await DevicesVirtChanTreeHandler.GetTreeAsync(treeLogger, sqlConnectionFactory);
-        var sb = new System.Text.StringBuilder();
+        var sb = new StringBuilder();
 
         foreach (var device in tree)
         {
@@ -199,7 +200,7 @@ public class DevicesVirtChanTreeTextDemoHandler
     }
 
     private static void WriteChannel(
-        System.Text.StringBuilder sb,
+        StringBuilder sb,
         ChannelNode channel,
         int level
         )

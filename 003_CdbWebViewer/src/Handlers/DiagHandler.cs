@@ -6,7 +6,9 @@ using CdbWebViewer.Configuration;
 using CdbWebViewer.Infrastructure;
 using CdbWebViewer.Services;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Http.Extensions;
 using Microsoft.AspNetCore.Http.HttpResults;
+using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.Extensions.Options;
 
@@ -80,7 +82,7 @@ public static class DiagHandler
             content.AppendLine($"<li class=\"failed\">{DiagnosticPage.Html(interfaceError)}</li>");
         }
 
-        var server = context.RequestServices.GetRequiredService<Microsoft.AspNetCore.Hosting.Server.IServer>();
+        var server = context.RequestServices.GetRequiredService<IServer>();
         // A server without the addresses feature lists no endpoints instead of throwing.
         foreach (var address in server.Features.Get<IServerAddressesFeature>()?.Addresses ?? [])
             content.AppendLine($"<li>{DiagnosticPage.Html(address)}</li>");
@@ -98,7 +100,7 @@ public static class DiagHandler
         // Matches the normalized local IP against interface addresses as strings to name the
         // interface that received this request.
         DiagnosticPage.Row(content, "Network interface:", interfaces.FirstOrDefault(i => i.IP == localIp?.ToString())?.Name);
-        DiagnosticPage.Row(content, "Request URL:", Microsoft.AspNetCore.Http.Extensions.UriHelper.GetEncodedUrl(context.Request));
+        DiagnosticPage.Row(content, "Request URL:", context.Request.GetEncodedUrl());
         content.AppendLine("</dl></section></main>");
 
         // Prevents caching so every load reflects current database and service state.

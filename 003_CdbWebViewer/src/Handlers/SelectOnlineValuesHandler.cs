@@ -8,7 +8,7 @@ namespace CdbWebViewer.Handlers;
 public class SelectOnlineValuesHandler
 {
     /// <summary>Handles the API request.</summary>
-    public static async Task<Microsoft.AspNetCore.Http.IResult> HandleAsync(
+    public static async Task<IResult> HandleAsync(
         int? timeShift,
         int? idUser,
         bool? applyUvFilter,
