@@ -70,12 +70,12 @@ namespace EvdaBex.Converters.LoraSensor
 
             // Six header bytes. Byte 1 (enable mask) and byte 3 (alarm mask) are filled in during
             // the channel loop.
-            Byte[] tmp = new Byte[6];
-			tmp[0] = (Byte)((msg.MsgUp << 3) | msg.FrmCnt);
-			tmp[1] = (Byte)(msg.OFFButtonEn ? (1 << 7) : 0);
-			tmp[2] = (Byte)((msg.Bat << 6) | msg.Kind);
-			tmp[4] = (Byte)((msg.LastConfSource ? (1 << 7) : 0) | msg.NConf);
-			tmp[5] = (Byte)((msg.RemoteDis ? (1 << 7) : 0)
+            Byte[] header = new Byte[6];
+			header[0] = (Byte)((msg.MsgUp << 3) | msg.FrmCnt);
+			header[1] = (Byte)(msg.OFFButtonEn ? (1 << 7) : 0);
+			header[2] = (Byte)((msg.Bat << 6) | msg.Kind);
+			header[4] = (Byte)((msg.LastConfSource ? (1 << 7) : 0) | msg.NConf);
+			header[5] = (Byte)((msg.RemoteDis ? (1 << 7) : 0)
 				| (msg.AuditTrailMode ? (1 << 6) : 0)
 				| (msg.RFPwrMax ? (1 << 5) : 0)
 				| (msg.DisplayServiceScreen ? (1 << 4) : 0)
@@ -83,9 +83,9 @@ namespace EvdaBex.Converters.LoraSensor
 				| (msg.Button ? (1 << 2) : 0)
 				| (msg.ExtPWR ? (1 << 1) : 0)
 				| (msg.RstOK ? (1 << 0) : 0));
-            // List copies the header now, so the masks built into tmp later are copied back at the
-            // end.
-            var output = new List<byte>(tmp);
+            // List copies the header now, so the masks built into header later are copied back at
+            // the end.
+            var output = new List<byte>(header);
 
             // Iterates in DevSpec order, the same order Decode uses to assign two-byte slots. A
             // disabled channel takes no slot.
@@ -97,15 +97,15 @@ namespace EvdaBex.Converters.LoraSensor
                     continue;
                 }
 
-                tmp[1] |= (byte)(1 << (chSpec.ChNum - 1));
+                header[1] |= (byte)(1 << (chSpec.ChNum - 1));
                 if (ch.A1)
                 {
-                    tmp[3] |= (byte)(1 << (chSpec.ChNum - 1));
+                    header[3] |= (byte)(1 << (chSpec.ChNum - 1));
                 } 
                 if (ch.A2)
                 {
                     // A2 bits sit in the high nibble: channel 2 sets bit 5.
-                    tmp[3] |= (byte)(1 << (chSpec.ChNum - 1 + 4));//higher nibble 
+                    header[3] |= (byte)(1 << (chSpec.ChNum - 1 + 4));//higher nibble 
                 }
 
                 if (double.IsNaN(ch.Value) || double.IsInfinity(ch.Value))
@@ -188,8 +188,8 @@ namespace EvdaBex.Converters.LoraSensor
                 }
             }
             // Copies the finished masks over the zero placeholders in the header.
-            output[1] = tmp[1];
-            output[3] = tmp[3];
+            output[1] = header[1];
+            output[3] = header[3];
             
             return output.ToArray();
         }
@@ -268,7 +268,7 @@ namespace EvdaBex.Converters.LoraSensor
             {
                 byte chNum = chSpec.ChNum;
                 bool enabled = (data[1] & (1 << (chNum-1))) != 0;
-                LoraSensorMessage.Channel ch = null;
+                LoraSensorMessage.Channel ch;
                 if (!enabled)
                 {
                     ch = new LoraSensorMessage.Channel() { ChNum = chNum };
@@ -338,7 +338,7 @@ namespace EvdaBex.Converters.LoraSensor
             else
             {
                 // For example, raw 214 with koef 10 gives 21.4.
-                decMsgCh.Value = ((double)scaledVal) / ((double)koef);
+                decMsgCh.Value = (double)scaledVal / koef;
             }
         }
 

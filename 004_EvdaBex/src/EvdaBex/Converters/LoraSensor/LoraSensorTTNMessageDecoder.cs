@@ -6,6 +6,7 @@ using CalleLia.Consts;
 using System.Text.RegularExpressions;
 using EvdaBex.Model.RawMessage;
 using EvdaBex.Model.Message;
+using Common.NetStandard.Utils.DateTimeUtils;
 
 namespace EvdaBex.Converters.LoraSensor
 {
@@ -26,7 +27,7 @@ namespace EvdaBex.Converters.LoraSensor
         /// Anchored only at the start, so trailing text after the eight digits still matches; the
         /// serial is cut from the first eight digits.
         /// </summary>
-        static readonly string DEVID_REGEX_PATERN = "^" + DEVID_PREFIX_WITH_DASH + "[0-9]{8}"; //example: lorasensor-64610120
+        static readonly string DEVID_REGEX_PATTERN = "^" + DEVID_PREFIX_WITH_DASH + "[0-9]{8}"; //example: lorasensor-64610120
 
 
         /// <summary>
@@ -65,7 +66,7 @@ namespace EvdaBex.Converters.LoraSensor
                     throw new Exception("Ivalid raw message format (2)");
                 }
 
-                if (!Regex.IsMatch(ret, DEVID_REGEX_PATERN))
+                if (!Regex.IsMatch(ret, DEVID_REGEX_PATTERN))
                 {
                     throw new Exception("Ivalid raw message format (3)");
                 }
@@ -144,7 +145,7 @@ namespace EvdaBex.Converters.LoraSensor
 
             // The best gateway's time is used when the store accepts it; otherwise TimeGWError is
             // set and a fallback time is looked for.
-            if (Common.NetStandard.Utils.DateTimeUtils.AzTabsDateTimeHelper.IsStoreSafe(
+            if (AzTabsDateTimeHelper.IsStoreSafe(
                 decMsg.UplnkMsgRxList[0].Time)) //expect UplnkMsgRxList[0] to be better
             {
                 decMsg.Time = decMsg.UplnkMsgRxList[0].Time;
@@ -167,7 +168,7 @@ namespace EvdaBex.Converters.LoraSensor
                 }
                 decMsg.Time =
                     IterateTimes()
-                        .Where(x => Common.NetStandard.Utils.DateTimeUtils.AzTabsDateTimeHelper.IsStoreSafe(x))
+                        .Where(x => AzTabsDateTimeHelper.IsStoreSafe(x))
                         .FirstOrDefault();
                 // A default DateTime means no candidate passed the check.
                 if (decMsg.Time == default(DateTime)) 
