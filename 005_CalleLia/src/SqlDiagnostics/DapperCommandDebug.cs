@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.Reflection;
@@ -48,27 +49,27 @@ namespace CalleLia.SqlDiagnostics
             sb.AppendLine(command.CommandText);
             sb.AppendLine();
             sb.AppendLine("---------- PARAMETERS DETAIL -------");
-            foreach (var p2 in parameters)
+            foreach (var p in parameters)
             {
                 sb.Append('@');
-                sb.Append(p2.Name);
+                sb.Append(p.Name);
                 sb.Append(": ");
 
                 // Both null and DBNull print as NULL, so the detail cannot tell them apart.
-                if (p2.Value == null || p2.Value == DBNull.Value)
+                if (p.Value == null || p.Value == DBNull.Value)
                 {
                     sb.Append("NULL");
                 }
                 else
                 {
                     sb.Append("CLR=");
-                    sb.Append(p2.Type.FullName);
+                    sb.Append(p.Type.FullName);
                     sb.Append(", Value=");
 
-                    sb.Append(FormatValue(p2.Value));
+                    sb.Append(FormatValue(p.Value));
                     // Kind and Ticks are added because the formatted text does not show whether a
                     // DateTime is UTC, local or unspecified.
-                    if (p2.Value is DateTime dt)
+                    if (p.Value is DateTime dt)
                     {
                         sb.Append(", Kind=");
                         sb.Append(dt.Kind);
@@ -89,9 +90,9 @@ namespace CalleLia.SqlDiagnostics
         /// Reads names and values from DynamicParameters by name, or from any other object through
         /// its public properties. Null gives an empty list.
         /// </summary>
-        private static System.Collections.Generic.List<ParameterInfoValue> GetParameters(object parameters)
+        private static List<ParameterInfoValue> GetParameters(object parameters)
         {
-            System.Collections.Generic.List<ParameterInfoValue> list = new System.Collections.Generic.List<ParameterInfoValue>();
+            List<ParameterInfoValue> list = new List<ParameterInfoValue>();
             if (parameters == null)
             {
                 return list;
@@ -114,7 +115,7 @@ namespace CalleLia.SqlDiagnostics
                     {
                         Name = RemoveParameterPrefix(name),
                         Value = value,
-                        Type = ((value != null) ? value.GetType() : typeof(object))
+                        Type = value != null ? value.GetType() : typeof(object)
                     });
                 }
                 return list;
@@ -126,12 +127,12 @@ namespace CalleLia.SqlDiagnostics
             {
                 if (p.CanRead)
                 {
-                    object value2 = p.GetValue(parameters, null);
+                    object value = p.GetValue(parameters, null);
                     list.Add(new ParameterInfoValue
                     {
                         Name = RemoveParameterPrefix(p.Name),
-                        Value = value2,
-                        Type = (Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType)
+                        Value = value,
+                        Type = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType
                     });
                 }
             }
@@ -158,7 +159,7 @@ namespace CalleLia.SqlDiagnostics
         /// </summary>
         private static string GetSqlType(Type type, object value)
         {
-            type = (Nullable.GetUnderlyingType(type) ?? type);
+            type = Nullable.GetUnderlyingType(type) ?? type;
             if (type.IsEnum)
             {
                 // Enums declare as their underlying integer type, which matches GetSqlValue
@@ -278,11 +279,10 @@ namespace CalleLia.SqlDiagnostics
             if (value is byte[] bytes)
             {
                 StringBuilder hex = new StringBuilder("0x");
-                byte[] array = bytes;
-                foreach (byte b2 in array)
+                foreach (byte byteValue in bytes)
                 {
                     // X2 gives two uppercase hex digits per byte, e.g. 10 becomes 0A.
-                    hex.Append(b2.ToString("X2"));
+                    hex.Append(byteValue.ToString("X2"));
                 }
                 return hex.ToString();
             }

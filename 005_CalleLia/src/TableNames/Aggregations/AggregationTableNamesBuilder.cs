@@ -23,7 +23,7 @@ namespace CalleLia.TableNames.Aggregations
                 int ident = intEvalIdentList[i];
                 // The ident goes after "DT", so ident 5 gives base + suffix + "DT5". Duplicate
                 // idents make Add throw.
-                dictionary.Add(ident, $"{baseName}{intervalSuffix}{"DT"}{ident}");
+                dictionary.Add(ident, $"{baseName}{intervalSuffix}DT{ident}");
             }
             return dictionary;
         }

@@ -10,7 +10,7 @@ namespace CalleLia.TableNames.Aggregations
         protected override string CreateItem(string intervalSuffix)
         {
             // Builds the name from the base, the interval suffix and "DT", in that order.
-            return $"{baseName}{intervalSuffix}{"DT"}";
+            return $"{baseName}{intervalSuffix}DT";
         }
     }
 }

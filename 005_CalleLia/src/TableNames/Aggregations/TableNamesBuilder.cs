@@ -21,15 +21,15 @@ namespace CalleLia.TableNames.Aggregations
 
         public TSet Build()
         {
-            TSet val = new TSet();
-            foreach (AggregationIntervalEnum e in intervals)
+            TSet tableNames = new TSet();
+            foreach (AggregationIntervalEnum aggregationInterval in intervals)
             {
-                AggregationIntervalConverter.GetValues(e, out string intervalSuffix, out var interval);
+                AggregationIntervalConverter.GetValues(aggregationInterval, out string intervalSuffix, out var interval);
                 // Dictionary.Add throws if two intervals convert to the same length, so the
                 // intervals must be distinct.
-                val.Add(interval, CreateItem(intervalSuffix));
+                tableNames.Add(interval, CreateItem(intervalSuffix));
             }
-            return val;
+            return tableNames;
         }
 
         protected abstract TItem CreateItem(string intervalSuffix);

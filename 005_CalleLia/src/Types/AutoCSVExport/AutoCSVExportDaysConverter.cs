@@ -8,7 +8,7 @@ namespace CalleLia.Types.AutoCSVExport
         /// <summary>
         /// Same day bits as the auto report converter, e.g. Wednesday is 8 in both.
         /// </summary>
-        private static readonly int[][] Relations = new Int32[][] {
+        private static readonly int[][] Relations = new int[][] {
             new int[] { (int)DayOfWeek.Sunday, 1 },
             new int[] { (int)DayOfWeek.Monday, 2 },
             new int[] { (int)DayOfWeek.Tuesday, 4 },
@@ -26,23 +26,23 @@ namespace CalleLia.Types.AutoCSVExport
         public static List<DayOfWeek> ToList(AutoCSVExportDays days, AutoCSVExportType type)
         {
             List<DayOfWeek> list = new List<DayOfWeek>();
-            int r = 0;
-            int e = Relations.Length;
-            int i = 1;
+            int start = 0;
+            int end = Relations.Length;
+            int step = 1;
             if (days.HasFlag(AutoCSVExportDays.Overflow))
             {
                 days = days ^ AutoCSVExportDays.Overflow;
-                r = Relations.Length - 1;
-                e = -1;
-                i = -1;
+                start = Relations.Length - 1;
+                end = -1;
+                step = -1;
             }
             if (days != 0)
             {
-                for (int c = r; c != e; c += i)
+                for (int index = start; index != end; index += step)
                 {
-                    if ((Relations[c][1] & (byte)days) != 0)
+                    if ((Relations[index][1] & (byte)days) != 0)
                     {
-                        list.Add((DayOfWeek)Relations[c][0]);
+                        list.Add((DayOfWeek)Relations[index][0]);
                     }
                 }
                 if (type != 0)
@@ -74,25 +74,25 @@ namespace CalleLia.Types.AutoCSVExport
         /// </summary>
         public static AutoCSVExportDays FromList(List<DayOfWeek> days)
         {
-            AutoCSVExportDays val = AutoCSVExportDays.Default;
+            AutoCSVExportDays result = AutoCSVExportDays.Default;
             if (days != null)
             {
-                int p = Relations.Length;
-                int k = Relations.Length;
+                int firstIndex = Relations.Length;
+                int secondIndex = Relations.Length;
                 for (int j = days.Count - 1; j >= 0; j--)
                 {
-                    // k trails p by one step, so after the loop p is the first entry and k the
-                    // second.
-                    k = p;
-                    p = Array.FindIndex(Relations, (int[] x) => x[0] == (int)days[j]);
-                    val |= (AutoCSVExportDays)Relations[p][1];
+                    // secondIndex trails firstIndex by one step, so after the loop firstIndex is the
+                    // first entry and secondIndex the second.
+                    secondIndex = firstIndex;
+                    firstIndex = Array.FindIndex(Relations, x => x[0] == (int)days[j]);
+                    result |= (AutoCSVExportDays)Relations[firstIndex][1];
                 }
-                if (p > k)
+                if (firstIndex > secondIndex)
                 {
-                    val |= AutoCSVExportDays.Overflow;
+                    result |= AutoCSVExportDays.Overflow;
                 }
             }
-            return val;
+            return result;
         }
     }
 }

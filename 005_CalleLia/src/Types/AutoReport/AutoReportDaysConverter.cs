@@ -10,7 +10,7 @@ namespace CalleLia.Types.AutoReport
         /// Each row pairs a DayOfWeek value with its bit in AutoReportDays. The bit is 1 shifted
         /// left by the day number, e.g. Wednesday 3 maps to 8.
         /// </summary>
-        private static readonly int[][] Relations = new Int32[][] {
+        private static readonly int[][] Relations = new int[][] {
             new int[] { (int)DayOfWeek.Sunday, 1 },
             new int[] { (int)DayOfWeek.Monday, 2 },
             new int[] { (int)DayOfWeek.Tuesday, 4 },
@@ -27,26 +27,26 @@ namespace CalleLia.Types.AutoReport
         public static List<DayOfWeek> ToList(AutoReportDays days, AutoReportType type)
         {
             List<DayOfWeek> list = new List<DayOfWeek>();
-            int r = 0;
-            int e = Relations.Length;
-            int i = 1;
+            int start = 0;
+            int end = Relations.Length;
+            int step = 1;
             if (days.HasFlag(AutoReportDays.Overflow))
             {
                 // XOR clears Overflow so that only day bits remain, and the empty check below sees
                 // no days when only Overflow was set.
                 days = days ^ AutoReportDays.Overflow;
-                r = Relations.Length - 1;
-                e = -1;
-                i = -1;
+                start = Relations.Length - 1;
+                end = -1;
+                step = -1;
             }
             if (days != 0)
             {
-                for (int c = r; c != e; c += i)
+                for (int index = start; index != end; index += step)
                 {
                     // The byte cast keeps only the low eight bits of the flags for the test.
-                    if ((Relations[c][1] & (byte)days) != 0)
+                    if ((Relations[index][1] & (byte)days) != 0)
                     {
-                        list.Add((DayOfWeek)Relations[c][0]);
+                        list.Add((DayOfWeek)Relations[index][0]);
                     }
                 }
                 // Any non-zero type yields exactly two entries. One day is doubled to [d, d], and
@@ -81,28 +81,28 @@ namespace CalleLia.Types.AutoReport
         /// </summary>
         public static AutoReportDays FromList(List<DayOfWeek> days)
         {
-            AutoReportDays val = AutoReportDays.Default;
+            AutoReportDays result = AutoReportDays.Default;
             if (days != null)
             {
-                int p = Relations.Length;
-                int k = Relations.Length;
-                // Walking backwards leaves p on the first entry and k on the second for the
-                // Overflow test.
+                int firstIndex = Relations.Length;
+                int secondIndex = Relations.Length;
+                // Walking backwards leaves firstIndex on the first entry and secondIndex on the
+                // second for the Overflow test.
                 for (int j = days.Count - 1; j >= 0; j--)
                 {
-                    k = p;
-                    p = Array.FindIndex(Relations, (int[] x) => x[0] == (int)days[j]);
-                    val |= (AutoReportDays)Relations[p][1];
+                    secondIndex = firstIndex;
+                    firstIndex = Array.FindIndex(Relations, x => x[0] == (int)days[j]);
+                    result |= (AutoReportDays)Relations[firstIndex][1];
                 }
                 // Only the first two entries decide the order. Overflow is set when the first
                 // comes later in the week, e.g. [Friday, Monday]. A single day or an empty list
-                // never sets it, because k stays at Relations.Length.
-                if (p > k)
+                // never sets it, because secondIndex stays at Relations.Length.
+                if (firstIndex > secondIndex)
                 {
-                    val |= AutoReportDays.Overflow;
+                    result |= AutoReportDays.Overflow;
                 }
             }
-            return val;
+            return result;
         }
 
         /// <summary>
@@ -152,7 +152,7 @@ namespace CalleLia.Types.AutoReport
             }
             // Ranks days by their distance after firstDayOfWeek. With Monday first, Sunday scores
             // 6 and ranks after Friday's 4.
-            return list.OrderBy((DayOfWeek d) => ((int)d - (int)firstDayOfWeek + 7) % 7).ToList().Last();
+            return list.OrderBy(d => ((int)d - (int)firstDayOfWeek + 7) % 7).ToList().Last();
         }
     }
 }

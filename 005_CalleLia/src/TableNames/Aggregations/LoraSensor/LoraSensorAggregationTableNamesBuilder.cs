@@ -7,6 +7,6 @@ namespace CalleLia.TableNames.Aggregations.LoraSensor
         /// <summary>
         /// LoRa sensor aggregation tables for the shared intervals and allowed idents.
         /// </summary>
-        public LoraSensorAggregationTableNamesBuilder() : base($"LoraSensorReportAggregations", CommonConsts.AggregationIntervals, CommonConsts.AllowedIntEvalIdents) { }
+        public LoraSensorAggregationTableNamesBuilder() : base("LoraSensorReportAggregations", CommonConsts.AggregationIntervals, CommonConsts.AllowedIntEvalIdents) { }
     }
 }

@@ -7,6 +7,6 @@ namespace CalleLia.TableNames.Aggregations.LoraSensor
         /// <summary>
         /// LoRa sensor precomputed state tables for the shared aggregation intervals.
         /// </summary>
-        public LoraSensorPrecompStateTableNamesBuilder() : base($"LoraSensorReportPrecompState", CommonConsts.AggregationIntervals) { }
+        public LoraSensorPrecompStateTableNamesBuilder() : base("LoraSensorReportPrecompState", CommonConsts.AggregationIntervals) { }
     }
 }

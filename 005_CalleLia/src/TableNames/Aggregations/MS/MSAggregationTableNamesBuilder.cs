@@ -7,6 +7,6 @@ namespace CalleLia.TableNames.Aggregations.MS
         /// <summary>
         /// Uses the "MSReportAggregations" base with the shared intervals and allowed idents.
         /// </summary>
-        public MSAggregationTableNamesBuilder() : base($"MSReportAggregations", CommonConsts.AggregationIntervals, CommonConsts.AllowedIntEvalIdents) { }
+        public MSAggregationTableNamesBuilder() : base("MSReportAggregations", CommonConsts.AggregationIntervals, CommonConsts.AllowedIntEvalIdents) { }
     }
 }

@@ -7,6 +7,6 @@ namespace CalleLia.TableNames.Aggregations.MS
         /// <summary>
         /// Uses the "MSReportPrecompState" base with the shared aggregation intervals.
         /// </summary>
-        public MSPrecompStateTableNamesBuilder() : base($"MSReportPrecompState", CommonConsts.AggregationIntervals) { }
+        public MSPrecompStateTableNamesBuilder() : base("MSReportPrecompState", CommonConsts.AggregationIntervals) { }
     }
 }

@@ -7,6 +7,6 @@ namespace CalleLia.TableNames.Aggregations.Sigfox
         /// <summary>
         /// Sigfox aggregation tables for the shared intervals and allowed idents.
         /// </summary>
-        public SigfoxAggregationTableNamesBuilder() : base($"SigfoxReportAggregations", CommonConsts.AggregationIntervals, CommonConsts.AllowedIntEvalIdents) { }
+        public SigfoxAggregationTableNamesBuilder() : base("SigfoxReportAggregations", CommonConsts.AggregationIntervals, CommonConsts.AllowedIntEvalIdents) { }
     }
 }

@@ -7,6 +7,6 @@ namespace CalleLia.TableNames.Aggregations.Sigfox
         /// <summary>
         /// Sigfox precomputed state tables for the shared aggregation intervals.
         /// </summary>
-        public SigfoxPrecompStateTableNamesBuilder() : base($"SigfoxReportPrecompState", CommonConsts.AggregationIntervals) { }
+        public SigfoxPrecompStateTableNamesBuilder() : base("SigfoxReportPrecompState", CommonConsts.AggregationIntervals) { }
     }
 }

@@ -7,6 +7,6 @@ namespace CalleLia.TableNames.Aggregations.ULogger
         /// <summary>
         /// ULogger aggregation tables for the shared intervals and allowed idents.
         /// </summary>
-        public ULoggerAggregationTableNamesBuilder() : base($"ULoggerReportAggregations", CommonConsts.AggregationIntervals, CommonConsts.AllowedIntEvalIdents) { }
+        public ULoggerAggregationTableNamesBuilder() : base("ULoggerReportAggregations", CommonConsts.AggregationIntervals, CommonConsts.AllowedIntEvalIdents) { }
     }
 }

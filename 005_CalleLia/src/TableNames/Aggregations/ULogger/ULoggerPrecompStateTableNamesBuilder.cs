@@ -7,6 +7,6 @@ namespace CalleLia.TableNames.Aggregations.ULogger
         /// <summary>
         /// ULogger precomputed state tables for the shared aggregation intervals.
         /// </summary>
-        public ULoggerPrecompStateTableNamesBuilder() : base($"ULoggerReportPrecompState", CommonConsts.AggregationIntervals) { }
+        public ULoggerPrecompStateTableNamesBuilder() : base("ULoggerReportPrecompState", CommonConsts.AggregationIntervals) { }
     }
 }

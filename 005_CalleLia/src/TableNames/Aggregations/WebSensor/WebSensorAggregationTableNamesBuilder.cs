@@ -7,6 +7,6 @@ namespace CalleLia.TableNames.Aggregations.WebSensor
         /// <summary>
         /// Web sensor aggregation tables for the shared intervals and allowed idents.
         /// </summary>
-        public WebSensorAggregationTableNamesBuilder() : base($"WebSensorReportAggregations", CommonConsts.AggregationIntervals, CommonConsts.AllowedIntEvalIdents) { }
+        public WebSensorAggregationTableNamesBuilder() : base("WebSensorReportAggregations", CommonConsts.AggregationIntervals, CommonConsts.AllowedIntEvalIdents) { }
     }
 }

@@ -7,6 +7,6 @@ namespace CalleLia.TableNames.Aggregations.WebSensor
         /// <summary>
         /// Web sensor precomputed state tables for the shared aggregation intervals.
         /// </summary>
-        public WebSensorPrecompStateTableNamesBuilder() : base($"WebSensorReportPrecompState", CommonConsts.AggregationIntervals) { }
+        public WebSensorPrecompStateTableNamesBuilder() : base("WebSensorReportPrecompState", CommonConsts.AggregationIntervals) { }
     }
 }

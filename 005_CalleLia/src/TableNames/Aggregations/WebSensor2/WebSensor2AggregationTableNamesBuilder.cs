@@ -7,6 +7,6 @@ namespace CalleLia.TableNames.Aggregations.WebSensor2
         /// <summary>
         /// WebSensor2 aggregation tables for the shared intervals and allowed idents.
         /// </summary>
-        public WebSensor2AggregationTableNamesBuilder() : base($"WebSensor2ReportAggregations", CommonConsts.AggregationIntervals, CommonConsts.AllowedIntEvalIdents) { }
+        public WebSensor2AggregationTableNamesBuilder() : base("WebSensor2ReportAggregations", CommonConsts.AggregationIntervals, CommonConsts.AllowedIntEvalIdents) { }
     }
 }

@@ -7,6 +7,6 @@ namespace CalleLia.TableNames.Aggregations.WebSensor2
         /// <summary>
         /// WebSensor2 precomputed state tables for the shared aggregation intervals.
         /// </summary>
-        public WebSensor2PrecompStateTableNamesBuilder() : base($"WebSensor2ReportPrecompState", CommonConsts.AggregationIntervals) { }
+        public WebSensor2PrecompStateTableNamesBuilder() : base("WebSensor2ReportPrecompState", CommonConsts.AggregationIntervals) { }
     }
 }

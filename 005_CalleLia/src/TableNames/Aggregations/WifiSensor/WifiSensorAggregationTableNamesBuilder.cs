@@ -7,6 +7,6 @@ namespace CalleLia.TableNames.Aggregations.WifiSensor
         /// <summary>
         /// Wifi sensor aggregation tables for the shared intervals and allowed idents.
         /// </summary>
-        public WifiSensorAggregationTableNamesBuilder() : base($"WifiSensorReportAggregations", CommonConsts.AggregationIntervals, CommonConsts.AllowedIntEvalIdents) { }
+        public WifiSensorAggregationTableNamesBuilder() : base("WifiSensorReportAggregations", CommonConsts.AggregationIntervals, CommonConsts.AllowedIntEvalIdents) { }
     }
 }

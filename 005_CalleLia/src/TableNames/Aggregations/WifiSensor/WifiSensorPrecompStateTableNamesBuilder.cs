@@ -7,6 +7,6 @@ namespace CalleLia.TableNames.Aggregations.WifiSensor
         /// <summary>
         /// Wifi sensor precomputed state tables for the shared aggregation intervals.
         /// </summary>
-        public WifiSensorPrecompStateTableNamesBuilder() : base($"WifiSensorReportPrecompState", CommonConsts.AggregationIntervals) { }
+        public WifiSensorPrecompStateTableNamesBuilder() : base("WifiSensorReportPrecompState", CommonConsts.AggregationIntervals) { }
     }
 }
