@@ -141,7 +141,7 @@ namespace Melvitia.Setup.Installation
             interaction.BeginProgress(false);
             try
             {
-                int linesConut = scriptLines.Length;
+                int linesCount = scriptLines.Length;
                 int countOfWritedLines = 0;
 
                 StringBuilder sb = new StringBuilder();
@@ -164,7 +164,7 @@ namespace Melvitia.Setup.Installation
                     countOfWritedLines++;
 
                     // Percentage of lines processed: 50 of 200 lines reports 25.
-                    interaction.ReportProgress((int)(((double)(countOfWritedLines) / linesConut) * 100));
+                    interaction.ReportProgress((int)((double)countOfWritedLines / linesCount * 100));
                 }
 
                 // The script may end without a final "go", so any remaining batch is run here.

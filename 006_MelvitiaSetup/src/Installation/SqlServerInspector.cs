@@ -81,23 +81,23 @@ namespace Melvitia.Setup.Installation
                             }
                             else
                             {
-                                string tmpPortAsStr = portAsStr;
+                                string usedPortAsStr = portAsStr;
                                 instance.PortType = MssqlInstanceInfo.PortTypeEnum.Static;
                                 // Any non-empty TcpDynamicPorts wins over TcpPort; an empty string
                                 // means the static port is used.
                                 if (tcpDynamicPorts != string.Empty)
                                 {
                                     instance.PortType = MssqlInstanceInfo.PortTypeEnum.Dynamic;
-                                    tmpPortAsStr = tcpDynamicPorts;
+                                    usedPortAsStr = tcpDynamicPorts;
                                 }
 
-                                int tmpPort = -1;
+                                int port = -1;
 
                                 // A value such as "1433" parses; an empty or multi-port value
                                 // fails and marks the instance BadConf.
-                                if (int.TryParse(tmpPortAsStr, out tmpPort))
+                                if (int.TryParse(usedPortAsStr, out port))
                                 {
-                                    instance.Port = tmpPort;
+                                    instance.Port = port;
                                 }
                                 else
                                 {
@@ -113,12 +113,12 @@ namespace Melvitia.Setup.Installation
                         }
                     }
 
-                    using (var instIPAllKey = hklm.OpenSubKey($@"SOFTWARE\Microsoft\Microsoft SQL Server\{instance.RegKeyName}\MSSQLServer\SuperSocketNetLib\Tcp"))
+                    using (var instTcpKey = hklm.OpenSubKey($@"SOFTWARE\Microsoft\Microsoft SQL Server\{instance.RegKeyName}\MSSQLServer\SuperSocketNetLib\Tcp"))
                     {
                         // Only an integer value of exactly 1 counts as enabled; a missing key or
                         // value gives false.
-                        instance.TcpEnabled = instIPAllKey?.GetValue("Enabled") is int enabled && enabled == 1;
-                        instance.ListenOnAllIPs = instIPAllKey?.GetValue("ListenOnAllIPs") is int lonaip && lonaip == 1;
+                        instance.TcpEnabled = instTcpKey?.GetValue("Enabled") is int enabled && enabled == 1;
+                        instance.ListenOnAllIPs = instTcpKey?.GetValue("ListenOnAllIPs") is int listenOnAllIPs && listenOnAllIPs == 1;
                     }
 
                     using (var instSetupKey = hklm.OpenSubKey($@"SOFTWARE\Microsoft\Microsoft SQL Server\{instance.RegKeyName}\Setup"))
@@ -127,7 +127,7 @@ namespace Melvitia.Setup.Installation
 
                         // The parsed result is discarded; parsing only guards SetVersion against a
                         // missing or malformed string.
-                        if (Version.TryParse(versionAsString, out var _))
+                        if (Version.TryParse(versionAsString, out _))
                         {
                             instance.SetVersion(versionAsString);
                         }

@@ -90,21 +90,21 @@ namespace Melvitia.Setup.Installation
                 {
                     // Clearing TcpDynamicPorts makes TcpPort the port in effect.
                     ipAllKey.SetValue("TcpDynamicPorts", "");
-                    var tmpPort = instance.Port;
+                    var port = instance.Port;
 
                     // The current port is kept only if it is in the allowed list, not used by
                     // another listed instance and not already listening.
-                    var found = Consts.SQLSERVER_POSSIBLE_PORTS.Any(x => x == tmpPort);
+                    var found = Consts.SQLSERVER_POSSIBLE_PORTS.Any(x => x == port);
                     if (found)
                     {
-                        found = !instances.Any(item => (item.Port == tmpPort) && (item != instance));
+                        found = !instances.Any(item => (item.Port == port) && (item != instance));
                     }
 
                     if (found)
                     {
                         // The service was stopped above, so a listener on this port belongs to
                         // something else.
-                        found = !(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(item => (item.Port == tmpPort)));
+                        found = !(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(item => (item.Port == port)));
                     }
 
                     if (!found)
@@ -113,11 +113,11 @@ namespace Melvitia.Setup.Installation
                         // instance.
                         var otherSqlSrvsPorts = instances.Where(x => x != instance).Select(x => x.Port).ToArray();
                         var availableSqlSrvPorts = Consts.SQLSERVER_POSSIBLE_PORTS.Where(x => !otherSqlSrvsPorts.Any(y => y == x)).ToArray();
-                        tmpPort = CommonHelper.GetAvailPort(availableSqlSrvPorts);
+                        port = CommonHelper.GetAvailPort(availableSqlSrvPorts);
                     }
 
                     // TcpPort is stored as a string, matching how it is read back.
-                    ipAllKey.SetValue("TcpPort", tmpPort.ToString(), RegistryValueKind.String);
+                    ipAllKey.SetValue("TcpPort", port.ToString(), RegistryValueKind.String);
                 }
             }
 

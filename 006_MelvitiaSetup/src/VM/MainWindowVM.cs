@@ -21,9 +21,9 @@ namespace Melvitia.Setup.VM
     /// </summary>
     public class MainWindowVM : ViewModelBase
     {
-        public MainWindowVM(Window Window)
+        public MainWindowVM(Window window)
         {
-            this.Window = Window;
+            Window = window;
             InitPars = new InitialParameters();  //Reset
             Parameters = new Parameters();
 
@@ -96,7 +96,7 @@ namespace Melvitia.Setup.VM
         {
             if (CurrentPageVM is WelcomePageVM)
             {
-                WelcomePageVM vm = (CurrentPageVM as WelcomePageVM);
+                WelcomePageVM vm = CurrentPageVM as WelcomePageVM;
                 if (vm.WhatToDo == WelcomePageVM.WhatToDoEnum.FullAuto)
                 {
                     if (await ShowDialogAsync(DlgTypeEnum.Question, LocalStr.FromThisMomentPreparationWizardStartsDoYouWantToContinue, "") != DlgReturnEnum.Yes)
@@ -313,7 +313,7 @@ namespace Melvitia.Setup.VM
 
             // Runs until the final page is reached or a step fails; the final page itself is never
             // run automatically.
-            while (pageInfos.IndexOf(CurrentPageInfo) < pageInfos.Count - 1 & success == true)
+            while (pageInfos.IndexOf(CurrentPageInfo) < pageInfos.Count - 1 && success)
             {
                 string pageTitle = CurrentPageVM.PageTitle;
                 AutoStepInfo = string.Format(LocalStr.FMT_StepX1InProgress, pageTitle);

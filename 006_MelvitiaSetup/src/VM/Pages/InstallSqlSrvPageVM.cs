@@ -317,12 +317,12 @@ namespace Melvitia.Setup.VM.Pages
         /// </summary>
         private async Task SetSaPwdAsync()
         {
-            var t = await mainWindowVM.ShowPasswordDialogAsync(SaPwd, "sa", LocalStr.databaseadministrator);
-            if (t.Item1)
+            var pwdDialogResult = await mainWindowVM.ShowPasswordDialogAsync(SaPwd, "sa", LocalStr.databaseadministrator);
+            if (pwdDialogResult.Item1)
             {
-                SaPwd = t.Item2;
+                SaPwd = pwdDialogResult.Item2;
             }
-            SaPwdWasSet = t.Item1;
+            SaPwdWasSet = pwdDialogResult.Item1;
         }
 
         // user-loop-free process
@@ -353,16 +353,16 @@ namespace Melvitia.Setup.VM.Pages
                             bool reenterRequired = true;
                             // Loops until the password verifies or the user answers No; No leaves
                             // the page unable to move next.
-                            while (!IsSaPwdKnown & reenterRequired)
+                            while (!IsSaPwdKnown && reenterRequired)
                             {
-                                var e = await mainWindowVM.ShowDialogAsync(VM.Dialogs.DlgTypeEnum.Question,
+                                var answer = await mainWindowVM.ShowDialogAsync(VM.Dialogs.DlgTypeEnum.Question,
                                                                  LocalStr.SQLServerisinstalledbutitisunabletoconnectusingsaDoyouwanttoreenterthepasswordforsa,
                                                                  string.Format(new StringBuilder()
                                                                  .AppendLine(LocalStr.FMT_DetectionresultX1)
                                                                  .AppendLine()
                                                                  .Append(LocalStr.ChoosingNowillinterruptinstallationInstallercannotcontinuewithoutcorrectsapassword)
                                                                  .ToString(), SaPwdKnownText));
-                                reenterRequired = e == VM.Dialogs.DlgReturnEnum.Yes;
+                                reenterRequired = answer == VM.Dialogs.DlgReturnEnum.Yes;
                                 if (reenterRequired)
                                 {
                                     await SetSaPwdAsync();
