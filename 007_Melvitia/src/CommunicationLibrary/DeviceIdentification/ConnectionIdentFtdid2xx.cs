@@ -14,7 +14,7 @@ namespace Melvitia.CommunicationLibrary.DeviceIdentification
 
         public override string IntfToString()
         {
-            return string.Format("USB");
+            return "USB";
         }
 
         public override string ConnToString()

@@ -51,9 +51,9 @@ namespace Melvitia.CommunicationLibrary.DeviceIdentification
         [DataMember]
         public int Databits { get; set; }
         [DataMember]
-        public System.IO.Ports.Parity Parity { get; set; }
+        public Parity Parity { get; set; }
         [DataMember]
-        public System.IO.Ports.StopBits StopBits { get; set; }
+        public StopBits StopBits { get; set; }
         /// <summary>
         /// Only the port name is copied here. The value-type settings are already duplicated by the
         /// base clone.

@@ -1,4 +1,5 @@
 using Melvitia.VisionCommon;
+using Melvitia.CommunicationLibraryCommon.PhysicalLayer;
 using System.Runtime.Serialization;
 
 
@@ -15,7 +16,7 @@ namespace Melvitia.CommunicationLibrary.DeviceIdentification
         /// <summary>
         /// Returns appriopriate connection type
         /// </summary>
-        public override CommunicationLibraryCommon.PhysicalLayer.PhysicalLayerEnum PhysicalLayer { get { return CommunicationLibraryCommon.PhysicalLayer.PhysicalLayerEnum.UsbHID; } }
+        public override PhysicalLayerEnum PhysicalLayer { get { return PhysicalLayerEnum.UsbHID; } }
 
         /// <summary>
         /// Checks if interface objects are equal
@@ -37,7 +38,7 @@ namespace Melvitia.CommunicationLibrary.DeviceIdentification
         {
             // The interface text is the same for every HID device, so it cannot tell devices
             // apart.
-            return string.Format("USB");
+            return "USB";
         }
 
         /// <summary>

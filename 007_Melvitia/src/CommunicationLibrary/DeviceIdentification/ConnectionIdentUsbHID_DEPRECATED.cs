@@ -37,7 +37,7 @@ namespace Melvitia.CommunicationLibrary.DeviceIdentification
         /// <summary>
         /// Returns appriopriate connection type
         /// </summary>
-        public override CommunicationLibraryCommon.PhysicalLayer.PhysicalLayerEnum PhysicalLayer { get { return CommunicationLibraryCommon.PhysicalLayer.PhysicalLayerEnum.UsbHID; } }
+        public override PhysicalLayerEnum PhysicalLayer { get { return PhysicalLayerEnum.UsbHID; } }
 
         /// <summary>
         /// Returns text presenting an interface in a nice way
@@ -45,7 +45,7 @@ namespace Melvitia.CommunicationLibrary.DeviceIdentification
         /// <returns>Interface presentation text</returns>
         public override string IntfToString()
         {
-            return string.Format("USB");
+            return "USB";
         }
 
         /// <summary>

@@ -47,7 +47,7 @@ namespace Melvitia.CommunicationLibrary.DeviceIdentification
         /// </summary>
         public abstract ConnectionIdentSerialPort GetDefaultConnectionIdentSerialPort { get; }
 
-        public string DevTypeString { get { return Melvitia.VisionCommon.TurtleConsts.Instance.DeviceTypesNames.DevTypeToName(DevType); } }
+        public string DevTypeString { get { return TurtleConsts.Instance.DeviceTypesNames.DevTypeToName(DevType); } }
 
         /// <summary>
         /// For UnknownDeviceIdent, the protocol and serial number are always shown as the
@@ -57,7 +57,7 @@ namespace Melvitia.CommunicationLibrary.DeviceIdentification
         {
             return string.Format(
                 "Device type={0}, Protocol={1}, SerialNumber={2}, ConnIdent: {3}",
-                Melvitia.VisionCommon.TurtleConsts.Instance.DeviceTypesNames.DevTypeToName(DevType),
+                TurtleConsts.Instance.DeviceTypesNames.DevTypeToName(DevType),
                 (this is UnknownDeviceIdent) ? UNKNOWN_INFO_STR : ProtocolType.ToString(),
                 (this is UnknownDeviceIdent) ? UNKNOWN_INFO_STR : (SerialNumber.HasValue ? SerialNumber.ToString() : UNKNOWN_INFO_STR),
                 ConnIdent != null ? ConnIdent.ConnToString() : UNKNOWN_INFO_STR
@@ -67,7 +67,7 @@ namespace Melvitia.CommunicationLibrary.DeviceIdentification
         /// <summary>
         /// Returns the same text as DevTypeString.
         /// </summary>
-        public string DeviceTypeInfo { get { return Melvitia.VisionCommon.TurtleConsts.Instance.DeviceTypesNames.DevTypeToName(DevType); } }
+        public string DeviceTypeInfo { get { return TurtleConsts.Instance.DeviceTypesNames.DevTypeToName(DevType); } }
 
         public string SerialNumberInfo
         {
@@ -99,9 +99,9 @@ namespace Melvitia.CommunicationLibrary.DeviceIdentification
         /// </summary>
         public virtual object Clone()
         {
-            DeviceIdent obj = (DeviceIdent)MemberwiseClone();
-            obj.ConnIdent = ConnIdent != null ? (ConnectionIdent)ConnIdent.Clone() : null;
-            return obj;
+            DeviceIdent clone = (DeviceIdent)MemberwiseClone();
+            clone.ConnIdent = ConnIdent != null ? (ConnectionIdent)ConnIdent.Clone() : null;
+            return clone;
         }
     }
 
