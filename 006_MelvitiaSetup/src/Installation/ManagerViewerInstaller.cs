@@ -22,7 +22,7 @@ namespace Melvitia.Setup.Installation
             lPsi.CreateNoWindow = true;
             lPsi.UseShellExecute = false;
             lPsi.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"SYSTEM\MelvitiaDatabase.exe");
-            lPsi.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+            lPsi.WindowStyle = ProcessWindowStyle.Hidden;
             lPsi.Arguments = "/silent /components=\"installmanager,installviewer\" /tasks=\"desktopicon\" /nocancel /norestart /lang=\"en\"";
 
             using (Process process = Process.Start(lPsi))
@@ -45,7 +45,7 @@ namespace Melvitia.Setup.Installation
                 using (RegistryKey sk = key.CreateSubKey(@"Software\MelvitiaLoggers\Database viewer\Dldb"))
                 {
                     sk.SetValue("DriverID", "MSSQL", RegistryValueKind.String);
-                    sk.SetValue("Server", string.Format("{0},{1}", "127.0.0.1", parameters.InstanceInfo.Port), RegistryValueKind.String);
+                    sk.SetValue("Server", string.Format("127.0.0.1,{0}", parameters.InstanceInfo.Port), RegistryValueKind.String);
 
                     sk.SetValue("OSAuthent", "No", RegistryValueKind.String);
                     // The viewer signs in as reader_extra with an encoded password. The
@@ -58,7 +58,7 @@ namespace Melvitia.Setup.Installation
                 using (RegistryKey sk = key.CreateSubKey(@"Software\MelvitiaLoggers\Database Administration Utility\Dldb"))
                 {
                     sk.SetValue("DriverID", "MSSQL", RegistryValueKind.String);
-                    sk.SetValue("Server", string.Format("{0},{1}", "127.0.0.1", parameters.InstanceInfo.Port), RegistryValueKind.String);
+                    sk.SetValue("Server", string.Format("127.0.0.1,{0}", parameters.InstanceInfo.Port), RegistryValueKind.String);
 
                     sk.SetValue("OSAuthent", "No", RegistryValueKind.String);
                     sk.SetValue("User_Name", "sa", RegistryValueKind.String);

@@ -639,7 +639,7 @@ namespace Melvitia.Setup.Installation
 				using (RegistryKey subRk = rk.CreateSubKey(subKey))
 				{
 					subRk.SetValue("DriverID", "MSSQL", RegistryValueKind.String);
-					subRk.SetValue("Server", $"{"127.0.0.1"},{parameters.InstanceInfo.Port}", RegistryValueKind.String);
+					subRk.SetValue("Server", $"127.0.0.1,{parameters.InstanceInfo.Port}", RegistryValueKind.String);
 					subRk.SetValue("OSAuthent", "No", RegistryValueKind.String);
 					subRk.SetValue("User_Name", userName, RegistryValueKind.String);
 					// The password is stored in encoded form; CheckConnPars encodes the expected
@@ -676,8 +676,7 @@ namespace Melvitia.Setup.Installation
 				{
 					using (RegistryKey subRk = rk.OpenSubKey(subKey))
 					{
-						string valueStr;
-						if (subRk != null && int.TryParse(valueStr = (string)subRk.GetValue(key), out port)
+						if (subRk != null && int.TryParse((string)subRk.GetValue(key), out port)
 							&& (possiblePorts.Contains(port) || deprecatedPossiblePorts != null
 								&& deprecatedPossiblePorts.Contains(port)))
 						{
@@ -737,28 +736,27 @@ namespace Melvitia.Setup.Installation
 					return false;
 				}
 
-				string valueStr;
-				if ((valueStr = (string)subRk.GetValue("DriverID", "")) != "MSSQL")
+				if ((string)subRk.GetValue("DriverID", "") != "MSSQL")
 				{
 					return false;
 				}
-				if ((valueStr = (string)subRk.GetValue("Server", "")) != $"{"127.0.0.1"},{parameters.InstanceInfo.Port}")
+				if ((string)subRk.GetValue("Server", "") != $"127.0.0.1,{parameters.InstanceInfo.Port}")
 				{
 					return false;
 				}
-				if ((valueStr = (string)subRk.GetValue("OSAuthent", "")) != "No")
+				if ((string)subRk.GetValue("OSAuthent", "") != "No")
 				{
 					return false;
 				}
-				if ((valueStr = (string)subRk.GetValue("User_Name", "")) != userName)
+				if ((string)subRk.GetValue("User_Name", "") != userName)
 				{
 					return false;
 				}
-				if ((valueStr = (string)subRk.GetValue("Password", "")) != CommonHelper.EncDecConnParsRegistryPwd(password))
+				if ((string)subRk.GetValue("Password", "") != CommonHelper.EncDecConnParsRegistryPwd(password))
 				{
 					return false;
 				}
-				if ((valueStr = (string)subRk.GetValue("Database", "")) != Consts.DATABASE)
+				if ((string)subRk.GetValue("Database", "") != Consts.DATABASE)
 				{
 					return false;
 				}
@@ -781,16 +779,16 @@ namespace Melvitia.Setup.Installation
 				{
 					return false;
 				}
-				int tmpPort;
-				if (!int.TryParse(s, out tmpPort))
+				int parsedPort;
+				if (!int.TryParse(s, out parsedPort))
 				{
 					return false;
 				}
-				if (!possiblePorts.Any(x => x == tmpPort))
+				if (!possiblePorts.Any(x => x == parsedPort))
 				{
 					return false;
 				}
-				port = tmpPort;
+				port = parsedPort;
 			}
 			return true;
 		}

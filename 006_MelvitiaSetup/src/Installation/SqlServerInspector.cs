@@ -166,7 +166,7 @@ namespace Melvitia.Setup.Installation
             {
                 ServerType = ServerTypeEnum.Mssql,
                 OSAuth = false,
-                Server = string.Format("{0},{1}", "127.0.0.1", instance.Port),
+                Server = string.Format("127.0.0.1,{0}", instance.Port),
                 User = "sa",
                 Password = password,
             };

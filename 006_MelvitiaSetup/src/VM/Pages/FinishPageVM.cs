@@ -107,9 +107,9 @@ namespace Melvitia.Setup.VM.Pages
                 if(dlg.ShowDialog().GetValueOrDefault()==false) return;
                 // Overwrite prompting is off, so an existing file is refused here instead of being
                 // replaced.
-                if(System.IO.File.Exists(dlg.FileName))
+                if(File.Exists(dlg.FileName))
                 {
-                    await mainWindowVM.ShowDialogAsync(DlgTypeEnum.Information, string.Format(LocalStr.SelectedFileAlreadyExistsCannotContinue),
+                    await mainWindowVM.ShowDialogAsync(DlgTypeEnum.Information, LocalStr.SelectedFileAlreadyExistsCannotContinue,
                         dlg.FileName);
                     return;
                 }

@@ -72,7 +72,7 @@ namespace Melvitia.Setup.VM.Pages
                 {
                     await Task.Run(() =>
                     {
-                        System.Globalization.CultureInfo origCult = Thread.CurrentThread.CurrentUICulture;
+                        CultureInfo origCult = Thread.CurrentThread.CurrentUICulture;
                         try
                         {
                             // Thread-pool threads do not carry the chosen language, so it is set
@@ -131,7 +131,7 @@ namespace Melvitia.Setup.VM.Pages
             {
                 PageTitle = PageTitle,
                 Steps = Steps,
-                SuccDone = CanMoveNext & success
+                SuccDone = CanMoveNext && success
             });
             return true;
         }
