@@ -75,9 +75,9 @@ namespace Melvitia.CommunicationLibraryCommon.Protocols.RSLoggerProtocol
         public static readonly Dictionary<Byte, int> RESPONSES_DATA_LENGTHS = new Dictionary<byte, int>
         {
             { CMD_CODE_NOT_FINISHED, 0 },
-            { CMD_CODE_READ_RTC_REGS, 16 },
+            { CMD_CODE_READ_RTC_REGS, Protocols.Consts.READ_RTC_DATA_LEN },
             { CMD_CODE_SET_RTC_REG, 0 },
-            { CMD_CODE_READ_EEPROM, 256 },
+            { CMD_CODE_READ_EEPROM, EEPROM_256MODE_BLOCK_LENGTH },
             { CMD_CODE_WRITE_EEPROM_USER, 0 },
             { CMD_CODE_WRITE_EEPROM_SERVIS, 0 },
             { CMD_CODE_ERASE_DATA_EEPROM, 0 },
