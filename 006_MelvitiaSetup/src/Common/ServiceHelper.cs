@@ -1,3 +1,4 @@
+using System;
 using System.ServiceProcess;
 
 namespace Melvitia.Setup.Common
@@ -30,7 +31,7 @@ namespace Melvitia.Setup.Common
             { "cdbwebviewer", "CdbWebViewerService" },
         };
 
-        private static readonly System.TimeSpan Timeout = System.TimeSpan.FromSeconds(60);
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60);
 
         public static ServiceBaseState GetServiceState(string name)
         {
@@ -69,10 +70,10 @@ namespace Melvitia.Setup.Common
                         sc.WaitForStatus(ServiceControllerStatus.Running, Timeout);
                     }
                 }
-                catch (System.InvalidOperationException ex)
+                catch (InvalidOperationException ex)
                 {
                     if (control == ServiceControlEnum.Start)
-                        throw new System.Exception(string.Format(LocalStr.FMT_CannotobtainservicestateX1, friendlyName + ": " + ex.Message), ex);
+                        throw new Exception(string.Format(LocalStr.FMT_CannotobtainservicestateX1, friendlyName + ": " + ex.Message), ex);
                 }
             }
         }

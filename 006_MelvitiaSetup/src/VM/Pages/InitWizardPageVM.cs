@@ -26,10 +26,10 @@ namespace Melvitia.Setup.VM.Pages
             // Skip(1) drops the program path so only real arguments are parsed. A missing option
             // leaves its password empty, which EnterPasswords mode will later reject as too short.
             var pwds = PasswordArguments.Read(Environment.GetCommandLineArgs().Skip(1));
-            SaPwd = pwds.TryGetValue("--sa-password", out var sa) ? sa : "";
-            WriterPwd = pwds.TryGetValue("--writer-password", out var wr) ? wr : "";
-            ReaderPwd = pwds.TryGetValue("--reader-password", out var r1) ? r1 : "";
-            ReaderExtraPwd = pwds.TryGetValue("--reader-extra-password", out var r2) ? r2 : "";
+            SaPwd = pwds.TryGetValue(PasswordArguments.Sa, out var sa) ? sa : "";
+            WriterPwd = pwds.TryGetValue(PasswordArguments.Writer, out var writer) ? writer : "";
+            ReaderPwd = pwds.TryGetValue(PasswordArguments.Reader, out var reader) ? reader : "";
+            ReaderExtraPwd = pwds.TryGetValue(PasswordArguments.ReaderExtra, out var readerExtra) ? readerExtra : "";
 
             View = new InitWizardPageView();
             View.DataContext = this;
@@ -105,16 +105,16 @@ namespace Melvitia.Setup.VM.Pages
             byte[] buffer = new byte[4];
             // Rejection sampling to avoid modulo bias
             uint max = uint.MaxValue - (uint.MaxValue % (uint)maxExclusive);
-            uint r;
+            uint random;
             // The loop can in principle repeat, but the rejected range is smaller than
             // maxExclusive out of 2^32, so extra draws are rare.
             do
             {
                 rng.GetBytes(buffer);
-                r = BitConverter.ToUInt32(buffer, 0);
-            } while (r >= max);
+                random = BitConverter.ToUInt32(buffer, 0);
+            } while (random >= max);
 
-            return (int)(r % (uint)maxExclusive);
+            return (int)(random % (uint)maxExclusive);
         }
 
         public InitWizTypeEnum InitWizType { get => initWizType; set { initWizType = value; OnPropertyChanged(nameof(InitWizType)); } }
