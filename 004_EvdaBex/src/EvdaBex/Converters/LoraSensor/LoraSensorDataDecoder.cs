@@ -159,7 +159,7 @@ namespace EvdaBex.Converters.LoraSensor
                             if (ch.Value < 0 || (msg.IsSeaLevelPress && ch.Value == 0))
                             {
                                 throw new ArgumentException($"Channel {ch.ChNum}: pressure must be nonnegative, "
-                                    + $"sea-level pressure must be positive.");
+                                    + "sea-level pressure must be positive.");
                             }
                         }
                         // For example, Value 21.37 with Koef 10 rounds to 214. Midpoint values
