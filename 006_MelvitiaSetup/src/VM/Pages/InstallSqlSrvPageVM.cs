@@ -578,7 +578,7 @@ namespace Melvitia.Setup.VM.Pages
                         default:
                             // A new result value would land here and abort the recheck; the
                             // finally block still shows the rows.
-                            throw new Exception($"Error: Check connection to sql server: unexpected result.");
+                            throw new Exception("Error: Check connection to sql server: unexpected result.");
                     }
 
                 }
