@@ -51,17 +51,17 @@ namespace Melvitia.Setup.Installation
                     // Read default directories from registry
                     using (RegistryKey local = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, parameters.InstanceInfo.Is64Bit ? RegistryView.Registry64 : RegistryView.Registry32))
                     {
-                        using (RegistryKey prammeters = local.OpenSubKey(string.Format(@"SOFTWARE\Microsoft\Microsoft SQL Server\{0}\MSSQLServer", parameters.InstanceInfo.RegKeyName), false))
+                        using (RegistryKey mssqlServerKey = local.OpenSubKey(string.Format(@"SOFTWARE\Microsoft\Microsoft SQL Server\{0}\MSSQLServer", parameters.InstanceInfo.RegKeyName), false))
                         {
                             // Default folders are read from the instance's MSSQLServer key. If
                             // only the data folder is set, the log goes next to it.
-                            dataDir = (string)(prammeters.GetValue("DefaultData"));
-                            logDir = (string)(prammeters.GetValue("DefaultLog"));
+                            dataDir = (string)mssqlServerKey.GetValue("DefaultData");
+                            logDir = (string)mssqlServerKey.GetValue("DefaultLog");
                         }
 
                         if (dataDir != null && logDir == null)
                         {
-                            logDir = (string)(dataDir.Clone());
+                            logDir = dataDir;
                         }
 
                         if (dataDir == null || logDir == null)
@@ -69,17 +69,17 @@ namespace Melvitia.Setup.Installation
                             // Fallback: SQLArg0 and SQLArg2 hold startup options like
                             // "-dC:\...\master.mdf". Substring(2) strips the two-character flag,
                             // and the directory of master's files is used.
-                            using (RegistryKey prammeters = local.OpenSubKey(string.Format(@"SOFTWARE\Microsoft\Microsoft SQL Server\{0}\MSSQLServer\Parameters", parameters.InstanceInfo.RegKeyName), true))
+                            using (RegistryKey parametersKey = local.OpenSubKey(string.Format(@"SOFTWARE\Microsoft\Microsoft SQL Server\{0}\MSSQLServer\Parameters", parameters.InstanceInfo.RegKeyName), true))
                             {
                                 if (dataDir == null)
                                 {
-                                    dataDir = (string)(prammeters.GetValue("SQLArg0"));
+                                    dataDir = (string)parametersKey.GetValue("SQLArg0");
                                     dataDir = Path.GetDirectoryName(dataDir.Substring(2));
                                 }
 
                                 if (logDir == null)
                                 {
-                                    logDir = (string)(prammeters.GetValue("SQLArg2"));
+                                    logDir = (string)parametersKey.GetValue("SQLArg2");
                                     logDir = Path.GetDirectoryName(logDir.Substring(2));
                                 }
                             }
