@@ -17,7 +17,7 @@ namespace Melvitia.Setup.Installation
         private static readonly string DATALINKSVC_DIAGPORT_RULE_NAME = string.Format(RULE_NAME_MASK, "Datalink Service diagnostic port");
         private static readonly string ALRMNTFRSVC_PORT_RULE_NAME = string.Format(RULE_NAME_MASK, "Alarm Notifier Service port");
         private static readonly string WEBVIEWERSVC_PORT_RULE_NAME = string.Format(RULE_NAME_MASK, "Cdb Web Viewer Service port");
-        private static readonly string SQLSRV_PORT_RULE_NAME = string.Format(RULE_NAME_MASK, string.Format("MS SQL Server instance ({0}) port", "CDBSQLSERVER"));
+        private static readonly string SQLSRV_PORT_RULE_NAME = string.Format(RULE_NAME_MASK, "MS SQL Server instance (CDBSQLSERVER) port");
         private static readonly string SQLSRVBROWSER_PORT_RULE_NAME = string.Format(RULE_NAME_MASK, "MS SQL Server Browser port");
 
         /// <summary>

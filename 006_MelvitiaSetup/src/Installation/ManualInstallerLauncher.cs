@@ -14,7 +14,7 @@ namespace Melvitia.Setup.Installation
 			{
 				CreateNoWindow = true,
 				UseShellExecute = false,
-				FileName = Path.Combine("", filename),
+				FileName = filename,
 			};
 
 			using (var proc = Process.Start(psi))
