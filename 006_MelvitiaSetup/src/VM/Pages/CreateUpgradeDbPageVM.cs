@@ -477,9 +477,9 @@ namespace Melvitia.Setup.VM.Pages
         /// </summary>
         private void SetReaderPwd()
         {
-            if (mainWindowVM.ShowPasswordDialog(ReaderPwd, "reader", LocalStr.Readonly, out var res))
+            if (mainWindowVM.ShowPasswordDialog(ReaderPwd, "reader", LocalStr.Readonly, out var password))
             {
-                ReaderPwd = res;
+                ReaderPwd = password;
                 ReaderPwdWasSet = true;
             }
             else ReaderPwdWasSet = false;
@@ -487,9 +487,9 @@ namespace Melvitia.Setup.VM.Pages
 
         private void SetReaderExtraPwd()
         {
-            if (mainWindowVM.ShowPasswordDialog(ReaderExtraPwd, "reader_extra", LocalStr.Readrestrictedwrite, out var res))
+            if (mainWindowVM.ShowPasswordDialog(ReaderExtraPwd, "reader_extra", LocalStr.Readrestrictedwrite, out var password))
             {
-                ReaderExtraPwd = res;
+                ReaderExtraPwd = password;
                 ReaderExtraPwdWasSet = true;
             }
             else ReaderExtraPwdWasSet = false;
@@ -497,9 +497,9 @@ namespace Melvitia.Setup.VM.Pages
 
         private void SetWriterPwd()
         {
-            if (mainWindowVM.ShowPasswordDialog(WriterPwd, "writer", LocalStr.Readwrite, out var res))
+            if (mainWindowVM.ShowPasswordDialog(WriterPwd, "writer", LocalStr.Readwrite, out var password))
             {
-                WriterPwd = res;
+                WriterPwd = password;
                 WriterPwdWasSet = true;
             }
             else WriterPwdWasSet = false;
